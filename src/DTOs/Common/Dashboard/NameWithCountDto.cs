@@ -1,0 +1,6 @@
+namespace DordeTro.DTOs.Common.Dashboard;
+
+/// <summary>
+/// A record, so two entries with equal Name and Count compare equal.
+/// </summary>
+public record NameWithCountDto(string Name, int Count);

@@ -1,0 +1,12 @@
+namespace DordeTro.DTOs.Tasks
+{
+    /// <summary>
+    /// Priority with an optional display color.
+    /// </summary>
+    public class TaskPriorityDTO
+    {
+        public int Id { get; set; }
+        public string? Name { get; set; }
+        public string? Color { get; set; }
+    }
+}

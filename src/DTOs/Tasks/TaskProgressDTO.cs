@@ -1,0 +1,11 @@
+namespace DordeTro.DTOs.Tasks
+{
+    /// <summary>
+    /// Progress state, used as a kanban column.
+    /// </summary>
+    public class TaskProgressDTO
+    {
+        public int Id { get; set; }
+        public string? Name { get; set; }
+    }
+}

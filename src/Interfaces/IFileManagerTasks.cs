@@ -1,0 +1,20 @@
+namespace DordeTro.Interfaces;
+
+using Microsoft.AspNetCore.Http;
+using System.Threading.Tasks;
+using PELVAVIODocumentManagementSystem_Backend.Models;
+
+public interface IFileManagerTasks
+{
+    /// <summary>
+    /// unitId and userId are nullable, so a lookup may run with either one absent.
+    /// </summary>
+    Task<FilesFolderListDTO> GetFolderById(int? unitId, int? userId, int fileId);
+
+    Task<byte[]> ConvertFormFileToArray(IFormFile file);
+    Task<string> GetFileUrl(int fileId);
+    /// <summary>
+    /// Both returned ids are nullable, so callers must check each one.
+    /// </summary>
+    Task<(int? FolderId, int? FileId)> UploadFile(IFormFile image, int unitId, int userId);
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using Azure;
+using DevExpress.Data.XtraReports.Wizard.Presenters;
+using DevExpress.Xpo.Logger.Transport;
+using DocumentFormat.OpenXml.Spreadsheet;
+using DocumentFormat.OpenXml.Wordprocessing;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.HttpResults;
+using Microsoft.AspNetCore.Localization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.Extensions.Configuration;
+using NPOI.SS.Formula.Functions;
+using NPOI.XWPF.UserModel;
+using Org.BouncyCastle.Asn1.Cmp;
+using TaskLibrary.Extensions;
+using TaskLibrary.Helpers;
+using PELVAVIOApiCore.Error;
+using PELVAVIOAuthenticatorDB.Models;
+using PELVAVIOAuthService.Results;
+using PELVAVIOAuthService.Services;
+using PELVAVIODocumentManagementSystem_Backend_Service.DTOs;
+using PELVAVIODocumentManagementSystem_Backend_Service.DTOs.FileManagerTasks;
+using PELVAVIODocumentManagementSystem_Services_Library.Interfaces;
+using DordeTro.DTOs.CampusAi;
+using DordeTro.DTOs.IaAnalisisTask;
+using DordeTro.Errors;
+using DordeTro.Interfaces;
+using PELVAVIOTasksDB.Models.ContextGeneral;
+using PELVAVIOTasksDB.Models.ContextGeneral.Enums;
+using PELVAVIOTasksDB.Models.Interfaces;
+using PELVAVIOTasksDB.Models.Interfaces.ContextGeneral;
+using DordeTro.DTOs.IA_Service;
+using System.Text.Json;
+using static iText.Svg.SvgConstants;
+using PELVAVIOTasksDB.Models.ContextTaskKanban.Enums;
+using static Microsoft.EntityFrameworkCore.DbLoggerCategory;
+using JsonSerializer = System.Text.Json.JsonSerializer;
+using PELVAVIOTasksDB.Models.ContextGeneral.ViewEntities;
+using DordeTro.DTOs.Tasks;
+using DordeTro.DTOs.Common;
+using PELVAVIOTasksDB.Models.ContextTaskKanban;
+using DordeTro.DTOs.Kanban;
+using Microsoft.Extensions.Logging;
+
+namespace DordeTro.Services
+{
+    public partial class TasksService
+    {
+        /// <summary>
+        /// Closes a task atomically: flags, kanban, activities and the solution record all share
+        /// one transaction, and any exception rolls it back and is rethrown with only the message.
+        /// </summary>
+        public async Task<Result> UpdateTaskProgress(int taskId, List<IFormFile> files, int unitId, int userId)
+        {
+            await using var transaction = await _taskDB.Instance.Database.BeginTransactionAsync();
+            try
+            {
+                var task = await _taskDB.TasksTasks.SingleOrDefaultAsync(e => e.Id == taskId);
+
+                if (task == null)
+                    return TaskErrors.NotFound(taskId);
+
+                // A finished task is refused so a second close cannot add another solution value.
+                if (task.IsFinished)
+                    return Result.Failure(TaskErrors.AlreadyFinished(taskId));
+
+                task.IsFinished = true;
+                task.FinishedAt = DateTime.UtcNow;
+                // Moves the task on the board to progress 3 before activities are finished; this
+                // runs inside the open transaction.
+                await UpdateKanbanAfterProgressChanged(task, 3);
+                await FinishAllActivities(taskId);
+                task.ProgressId = (int)ETasksTaskProgress.Finished;
+
+
+                // File solutions store exactly the first uploaded file; files must hold at least
+                // one entry or indexing throws and the whole close rolls back.
+                if (task.TaskSolutionTypeId == (int)ETasksSolutionType.File)
+                {
+                    try
+                    {
+                        // The upload happens outside the database, so a later rollback leaves the
+                        // stored file behind.
+                        var (fileId, _) = await _fileManagerTasks.UploadFile(files[0], unitId, userId);
+
+                        await _taskDB.TasksTaskSolutionValues.AddAsync(
+                            new TasksTaskSolutionValue()
+                            {
+                                TaskId = taskId,
+                                FileId = fileId
+                            }
+                        );
+                    }
+                    catch (Exception ex)
+                    {
+                        // Rolls back here as well as in the outer handler, which rolls back again
+                        // after this rethrow.
+                        await transaction.RollbackAsync();
+                        throw new Exception(ex.Message);
+                    }
+                }
+                // Attachment solutions upload every file as task attachments and record a solution
+                // value with no file id.
+                if (task.TaskSolutionTypeId == (int)ETasksSolutionType.TaskAttachment)
+                {
+                    await UploadTaskAttachments(files, taskId, userId, unitId, true);
+
+                    await _taskDB.TasksTaskSolutionValues.AddAsync(
+                        new TasksTaskSolutionValue()
+                        { 
+                            TaskId = taskId
+                        }
+                    );
+                }
+
+
+
+                // Nothing above is persisted until this save; the commit after it makes the
+                // finish, progress and solution value visible together.
+                await _taskDB.Instance.SaveChangesAsync();
+
+                await transaction.CommitAsync();
+                return Result.Success();
+            }
+            catch (Exception ex)
+            {
+                await transaction.RollbackAsync();
+                throw new Exception(ex.Message);
+            }
+        }
+    }
+}
