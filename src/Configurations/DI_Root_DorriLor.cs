@@ -1,7 +1,13 @@
 namespace DordeTro.Configurations;
 
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using PELVAVIOTasksDB.Contexts;
+using PELVAVIOTasksDB.Models;
+using Refit;
+using DordeTro.External;
+using DordeTro.External.Services;
 using DordeTro.Interfaces;
 using DordeTro.Interfaces.Common.Roles;
 using DordeTro.Services;
@@ -12,6 +18,20 @@ public static class DI_Root_DorriLor
     public static IServiceCollection AddServicesDorriLor(
         this IServiceCollection services, IConfiguration configuration)
     {
+        // The tasks database, from the connection string "TasksDB".
+        services.AddDbContext<ApplicationDbContext>(options =>
+            options.UseSqlite(configuration.GetConnectionString("TasksDB")));
+        services.AddScoped<IApplicationDbContext>(sp => sp.GetRequiredService<ApplicationDbContext>());
+        services.AddMemoryCache();
+
+        // The ticketing service's client, at the address "TICKETING_URL", passing the caller's
+        // Authorization header on.
+        services.AddHttpContextAccessor();
+        services.AddTransient<RefitJwtHandler>();
+        services.AddRefitClient<ITicketingApi>()
+            .ConfigureHttpClient(client => client.BaseAddress = new Uri(configuration["TICKETING_URL"]!))
+            .AddHttpMessageHandler<RefitJwtHandler>();
+
         // Scoped: one instance per request, shared by everything resolved within it.
         services.AddScoped<ITasksService, TasksService>();
         services.AddScoped<IEncoderService, EncoderService>();

@@ -14,7 +14,8 @@ public interface IFileManagerTasks
     Task<byte[]> ConvertFormFileToArray(IFormFile file);
     Task<string> GetFileUrl(int fileId);
     /// <summary>
-    /// Both returned ids are nullable, so callers must check each one.
+    /// Returns the stored file's id and version id; both are nullable, so callers must check each
+    /// one.
     /// </summary>
-    Task<(int? FolderId, int? FileId)> UploadFile(IFormFile image, int unitId, int userId);
+    Task<(int? id, int? versionId)> UploadFile(IFormFile image, int unitId, int userId);
 }

@@ -254,4 +254,31 @@ public class CalendarService : ICalendarService
         await _taskDB.Instance.SaveChangesAsync();
         return true;
     }
+
+    public async Task<bool> UpdateCalendarSubscription(CalendarSubscriptionUpdateDTO sub, int userId, int unitId)
+    {
+        var entity = await _taskDB.TasksCalendarSubscriptions
+            .FirstOrDefaultAsync(x => x.UserId == userId && x.UnitId == unitId);
+
+        if (entity is null) return false;
+
+        // A null name or expiry leaves the stored one; IsActive is always taken.
+        if (sub.CalendarName != null) entity.CalendarName = sub.CalendarName.Trim();
+        entity.ExpiresAt = sub.ExpiresAt ?? entity.ExpiresAt;
+        entity.IsActive = sub.IsActive;
+        await _taskDB.Instance.SaveChangesAsync();
+        return true;
+    }
+
+    public async Task<bool> SetActive(int id, bool active)
+    {
+        var entity = await _taskDB.TasksCalendarSubscriptions
+            .FirstOrDefaultAsync(x => x.Id == id);
+
+        if (entity is null) return false;
+
+        entity.IsActive = active;
+        await _taskDB.Instance.SaveChangesAsync();
+        return true;
+    }
 }

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Http;
 using PELVAVIODocumentManagementSystem_Backend.Interfaces;
 using PELVAVIODocumentManagementSystem_Backend.Models;
 using PELVAVIODocumentManagementSystem_Backend.Models.DocumentManageement;
-using PELVAVIODocumentManagementSystem_Backend_Service.Models.DocumentManageement;
 using DordeTro.Interfaces;
 
 namespace DordeTro.Services;

@@ -116,7 +116,7 @@ public class TaskTemplateService(IApplicationDbContext dbContext) : ITaskTemplat
             .SingleOrDefaultAsync();
         if (collection is null)
         {
-            return Result.Failure<TaskTemplateCollectionDTO>(TaskTemplateErrors.NotFound(taskTemplateCollectionId));
+            return Result.Failure<TaskTemplateCollectionDTO>(TaskTemplateCollectionErrors.NotFound(taskTemplateCollectionId));
         }
 
         return Result.Success(collection);
@@ -201,7 +201,7 @@ public class TaskTemplateService(IApplicationDbContext dbContext) : ITaskTemplat
 
         if (templateCollection is null)
         {
-            return TaskTemplateErrors.NotFound(taskTemplateCollectionId);
+            return TaskTemplateCollectionErrors.NotFound(taskTemplateCollectionId);
         }
 
         // Templates are deleted with the collection rather than left orphaned; both removals

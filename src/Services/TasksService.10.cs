@@ -1,4 +1,3 @@
-using DevExpress.Data.Mask;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.EntityFrameworkCore;
@@ -8,19 +7,11 @@ using System;
 using System.Data;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using PELVAVIOTasksDB.Data;
 using PELVAVIOTasksDB.Models.ContextGeneral;
 using DordeTro.DTOs.Tasks;
 using DordeTro.Interfaces;
-using DordeTro.DTOs.Department;
-using DordeTro.DTOs.Files;
-using PELVAVIOTasksDB.Models.ContextAuth;
-using PELVAVIOAuthDB.Data;
-using DordeTro.DTOs.Tasks.Inbox;
 using System.Runtime;
 using System.Collections.Generic;
-using DordeTro.DTOs.common;
-using PELVAVIODocumentManagementSystem_BackendService.Models;
 
 namespace DordeTro.Services
 {
@@ -29,7 +20,6 @@ namespace DordeTro.Services
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using PELVAVIOTasksDB.Data;
     using PELVAVIOTasksDB.Models.ContextGeneral;
     using DordeTro.DTOs.Tasks;
 
@@ -89,11 +79,7 @@ namespace DordeTro.Services
 
                 .ToListAsync();
 
-              // Only Id is copied into each transfer object.
-              var tasksList= tickets.Select(t => new TaskDTO
-                {
-                    Id = t.Id,
-                })
+              var tasksList= tickets.Select(t => Map(t, langId, agentsDictionary))
                 .ToList();
 
                 return tasksList;

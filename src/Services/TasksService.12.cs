@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DordeTro.DTOs.General;
 using DordeTro.DTOs.Tasks;
 using DordeTro.Interfaces;
 using PELVAVIOTasksDB.Models;
@@ -42,23 +41,23 @@ namespace DordeTro.Services
 
             // The requesting user is left out of the list. CountTaskMe counts assignments in every
             // state, while the other counts each cover one ProgressType value.
-            return await _taskDB.TasksUsers
+            return await _taskDB.UsersViews
                 .Where(u => u.Id != userId && u.UnitId == unitId)
                 .Select(u => new UserTaskCountsDTO
                 {
                     Id = u.Id,
-                    Name = u.Name,
-                    CountTaskMe = _taskDB.TasksProgresses.Count(p =>
+                    Name = u.UserName,
+                    CountTaskMe = _taskDB.TasksTaskProgresses.Count(p =>
                         p.ToUserId == $"_{u.Id}_" && p.FromUserId == meId),
-                    CountTaskOfMeNotStarted = _taskDB.TasksProgresses.Count(p =>
+                    CountTaskOfMeNotStarted = _taskDB.TasksTaskProgresses.Count(p =>
                         p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 0),
-                    CountTaskOfMeOnProgress = _taskDB.TasksProgresses.Count(p =>
+                    CountTaskOfMeOnProgress = _taskDB.TasksTaskProgresses.Count(p =>
                         p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 1),
-                    CountTaskOfMeDone = _taskDB.TasksProgresses.Count(p =>
+                    CountTaskOfMeDone = _taskDB.TasksTaskProgresses.Count(p =>
                         p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 3),
-                    CountTaskOfMeDelayed = _taskDB.TasksProgresses.Count(p =>
+                    CountTaskOfMeDelayed = _taskDB.TasksTaskProgresses.Count(p =>
                         p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 4),
-                    CountTaskOfMeCanceled = _taskDB.TasksProgresses.Count(p =>
+                    CountTaskOfMeCanceled = _taskDB.TasksTaskProgresses.Count(p =>
                         p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 5)
                 })
                 .ToListAsync();

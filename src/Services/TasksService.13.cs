@@ -1,9 +1,7 @@
 using Microsoft.EntityFrameworkCore;
-using DordeTro.DTOs.Base;
 using DordeTro.DTOs.Tasks;
 using DordeTro.Interfaces;
 using PELVAVIOTasksDB.Models.ContextGeneral;
-using static DordeTro.Enums.EnumValues;
 
 namespace DordeTro.Services
 {

@@ -6,7 +6,6 @@ using PELVAVIOTasksDB.Models.ContextGeneral;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using System.Globalization;
-using PELVAVIODocumentManagementSystem_Backend_Service;
 using DordeTro.DTOs.TaskSolutionTypes;
 using DordeTro.Errors;
 using DordeTro.Interfaces;
@@ -64,15 +63,14 @@ namespace DordeTro.Services
         public async Task<Result<TicketTaskDTO>> GetByIdAsync(int taskId)
         {
             // SingleOrDefaultAsync throws if more than one row has this Id.
-            var task = await _taskDB.TasksTasks.SingleOrDefaultAsync(x => x.Id == taskId);
+            var task = await TasksMapper.MapToTicketTaskDTO(_taskDB.TasksTasks.AsNoTracking().Where(x => x.Id == taskId)).SingleOrDefaultAsync();
 
             if (task == null)
             {
                 return Result<TicketTaskDTO>.Failure(TaskErrors.NotFound(taskId));
             }
 
-            // A task that is found yields null, not a Result. Callers must handle null.
-            return null;
+            return Result.Success(task);
         }
 
         public async Task<Result> DeleteTaskAsync(int taskId)
@@ -193,54 +191,47 @@ namespace DordeTro.Services
         }
 
         /// <summary>
-        /// files, unitId and userId are not used. This overload behaves like the plain finish.
+        /// Finishes the task through UpdateTaskProgress, which stores the files as its solution.
         /// </summary>
         public async Task<Result> FinishTaskAsync(int taskId, List<IFormFile> files, int unitId, int userId)
         {
-            var task = await _taskDB.TasksTasks.SingleOrDefaultAsync(x => x.Id == taskId);
-
-            if (task == null)
-                return Result.Failure(TaskErrors.NotFound(taskId));
-
-            if (task.IsFinished)
-                return Result.Failure(TaskErrors.AlreadyFinished(taskId));
-
-            // mark task finished
-            task.IsFinished = true;
-            task.FinishedAt = DateTime.UtcNow; // Set the FinishedAt date
-            
-            // Automatically move task to "Done" column (ProgressId = 3) when finished
-            await UpdateKanbanAfterProgressChanged(task, 3); // Move to "Done" progress (ID 3)
-            
-            // work on open activities and make them close 
-            await FinishAllActivities(taskId);
-
-            // task is done
-            task.ProgressId = 3;
-            await _taskDB.Instance.SaveChangesAsync();
-
-            return Result.Success();
+            return await UpdateTaskProgress(taskId, files, unitId, userId);
         }
 
         public async Task<IEnumerable<TaskSolutionTypeDTO>> GetSolutionTypesAsync(int languageId)
         {
-            return await _taskDB.TasksTaskSolutionTypesViews.Where(x => x.LanguageId == languageId).ToListAsync();
+            return await GetTaskSolutionTypesAsync(languageId);
         }
 
         public IQueryable<TicketTaskDTO> GetTasksForTicketAsync(string encodedTicketId)
         {
-            return null;
+            return TasksMapper.MapToTicketTaskDTO(_taskDB.TasksTasks.AsNoTracking().Where(x => x.EncodedTicketId == encodedTicketId));
+        }
+
+        /// <summary>
+        /// The unit's tasks on which userId is an agent, each joined with that user and person.
+        /// </summary>
+        public IQueryable<TaskDTO> GetTasksForUserQueryable(int userId, int unitId, bool showOnlyInProgress, int? createdById)
+        {
+            return (from t in _taskDB.TasksTasks.AsNoTracking()
+                    from u in _taskDB.UsersViews
+                    join p in _taskDB.PersonsViews on u.PersonId equals p.Id
+                    where u.Id == userId && t.UnitId == unitId && t.TasksTaskAgents.Any(a => a.AgentId == userId)
+                          && (!showOnlyInProgress || !t.IsFinished)
+                          && (createdById == null || t.CreatedBy == createdById)
+                    select new TaskJoinResult { Task = t, Agent = u, Person = p })
+                .Select(TasksMapper.TicketTaskDTOProjection());
         }
 
         public IQueryable<TicketTaskDTO> GetTasksQueryable(int unitId)
         {
-            return null;
+            return TasksMapper.MapToTicketTaskDTO(_taskDB.TasksTasks.AsNoTracking().Where(x => x.UnitId == unitId));
         }
 
         public async Task<Result<int>> GetCurrentUserTasksCount(int userId, int unitId)
         {
             // mapping the DB entity which has the complex structure of TasksTask to TicketTaskDTO so the users object is accessible
-            var tasksCount = await TasksTaskMapper.MapToTicketTaskDTO(_taskDB.TasksTasks.Where(x => x.Users.Select(x => x.PersonId).Contains(userId)))
+            var tasksCount = await TasksMapper.MapToTicketTaskDTO(_taskDB.TasksTasks.Where(x => x.UserTasks.Select(x => x.PersonId).Contains(userId)))
                                                     .CountAsync();
 
             return Result<int>.Success(tasksCount);
@@ -384,17 +375,17 @@ namespace DordeTro.Services
 
         public async Task<List<NameWithCountDto>> DashboardGetTasksByMonthAsync(DateTime startDate, DateTime endDate, int unitId)
         {
-            // The filter runs on CreatedAt, so rows with a null CreatedAt are excluded before
-            // x.CreatedAt.Value is used in the grouping key.
+            // Months are ordered by year and month in the query; only then are they named.
             var tasksCount = await _taskDB.TasksTasks
                 .AsNoTracking()
                 .Where(x => x.UnitId == unitId && x.CreatedAt >= startDate && x.CreatedAt < endDate)
-                .GroupBy(x => new { x.CreatedAt.Value.Year, x.CreatedAt.Value.Month })
+                .GroupBy(x => new { x.CreatedAt.Year, x.CreatedAt.Month })
+                .OrderBy(g => g.Key.Year)
+                .ThenBy(g => g.Key.Month)
                 .Select(g => new NameWithCountDto(
                     g.Key.Month > 0 ? new DateTime(g.Key.Year, g.Key.Month, 1).ToString("MMMM yyyy", CultureInfo.InvariantCulture) : g.Key.Year.ToString(),
                     g.Count()
                 ))
-                .OrderBy(x => DateTime.ParseExact(x.Name, "MMMM yyyy", CultureInfo.InvariantCulture))
                 .ToListAsync();
 
             return tasksCount;
@@ -494,7 +485,7 @@ namespace DordeTro.Services
         {
             // Since TasksProgress doesn't have UnitRestrictionRel, we'll need to get progresses directly from database
             // For now, return all progresses as this table appears to be system-wide
-            var progresses = await _taskDB.TasksProgresses
+            var progresses = await _taskDB.TasksTaskProgresses
                                         .Select(tp => new TaskProgressDTO
                                         {
                                             Id = (int)tp.Id, // Convert nullable int to int
@@ -520,7 +511,7 @@ namespace DordeTro.Services
             // Get progresses excluding Unknown (0), Done (3), and Pending (4)
             var excludedIds = new[] { 0, 3, 4 }; // Unknown, Done, Pending
             
-            var progresses = await _taskDB.TasksProgresses
+            var progresses = await _taskDB.TasksTaskProgresses
                                         .Where(tp => tp.Id == null || !excludedIds.Contains((int)tp.Id))
                                         .Select(tp => new TaskProgressDTO
                                         {
@@ -545,7 +536,7 @@ namespace DordeTro.Services
         public async Task<List<TaskPriorityDTO>> GetTasksPriorities(int unitId, int langId)
         {
             // Get the priorities using a join with restrictions
-            var priorities = await _taskDB.TasksPriorities
+            var priorities = await _taskDB.TasksTaskPriorities
                                         .Where(tp => tp.UnitRestrictionRel.Any(restriction => 
                                             restriction.UnitId == unitId && restriction.IsActive == true))
                                         .Select(tp => new TaskPriorityDTO

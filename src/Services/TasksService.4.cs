@@ -8,20 +8,14 @@ using DordeTro.DTOs.Common;
 using DordeTro.DTOs.Tasks;
 using PELVAVIODocumentManagementSystem_Backend.Interfaces;
 using Microsoft.Extensions.Configuration;
-using DevExpress.Office.Utils;
 using DordeTro.DTOs.Common.Dashboard;
 using System.Threading.Tasks;
 using PELVAVIOAuthService.Configurations;
-using DevExtreme.AspNet.Mvc;
 
 namespace DordeTro.Services
 {
     public partial class TasksService : ITasksService
     {
-        private readonly IApplicationDbContext _taskDB;
-        private readonly IAzureBlobService _azureBlobService;
-        private readonly IConfiguration _configuration;
-
         public async Task<bool> UpdateKanbanOrder(TaskKanbanOrderDTO kanban, int unitId)
         {
             var task = await _taskDB.TasksTasks.FirstOrDefaultAsync(t => t.Id == kanban.TaskId && t.UnitId == unitId);
@@ -47,7 +41,7 @@ namespace DordeTro.Services
 
                 if (diff > 0)
                 {
-                    var tasks = await _taskDB.TasksTaskKanbanOrders.Where(ko => ko.ProgressId == kanban.ProgressId && ko.OrderNumber <= kanban.OrderNumber
+                    var tasks = await _taskDB.TasksTaskKanbanOrders.Where(ko => ko.ProgressId == kanban.ProgressId && ko.OrderNumber > initialKOrder.OrderNumber && ko.OrderNumber <= kanban.OrderNumber
                         && _taskDB.TasksTasks.Any(t => t.Id == ko.TaskId && t.UnitId == unitId)).ToListAsync();
                     foreach (var ko in tasks)
                     {
@@ -60,7 +54,7 @@ namespace DordeTro.Services
                 }
                 else
                 {
-                    var tasks = await _taskDB.TasksTaskKanbanOrders.Where(ko => ko.ProgressId == kanban.ProgressId && ko.OrderNumber >= kanban.OrderNumber
+                    var tasks = await _taskDB.TasksTaskKanbanOrders.Where(ko => ko.ProgressId == kanban.ProgressId && ko.OrderNumber >= kanban.OrderNumber && ko.OrderNumber < initialKOrder.OrderNumber
                         && _taskDB.TasksTasks.Any(t => t.Id == ko.TaskId && t.UnitId == unitId)).ToListAsync();
                     foreach (var ko in tasks)
                     {
@@ -122,7 +116,7 @@ namespace DordeTro.Services
 
         public async Task<bool> UpdateFinishActivity(UpdateFinishActivityDTO activity, int unitId)
         {
-            var existingActivity = await _taskDB.TasksTaskActivities.FirstOrDefaultAsync(a => a.Id == activity.ActivityId && a.UnitId == unitId);
+            var existingActivity = await _taskDB.TasksTaskActivities.FirstOrDefaultAsync(a => a.Id == activity.Id && a.UnitId == unitId);
             if (existingActivity == null)
             {
                 return false;

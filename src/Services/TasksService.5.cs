@@ -4,7 +4,6 @@ using PELVAVIOTasksDB.Models.ContextGeneral;
 using Microsoft.EntityFrameworkCore;
 using Refit;
 using DordeTro.DTOs.Tasks;
-using DTOIInfoObj = DordeTro.DTOs.Users.UserGlobalInfoDTO;
 using Microsoft.Extensions.Primitives;
 using Task = PELVAVIOTasksDB.Models.ContextGeneral.TasksTask;
 using DordeTro.DTOs.TaskSolutionTypes;
@@ -91,13 +90,13 @@ namespace DordeTro.Services
                     delable = taskActivity.Deleable ?? true,
                     edable = taskActivity.Editable ?? true,
                     st = taskActivity.StarterList,
-                    id = taskActivity.Id
-                }).OrderBy(ta => ta.id).ToList() : new List<TaskActivityDTO>(),
+                    Id = taskActivity.Id
+                }).OrderBy(ta => ta.Id).ToList() : new List<TaskActivityDTO>(),
 
                 Attachments = t.TasksTaskAttachments.Where(taskAttachment => taskAttachment.Deleted == false).Select(taskAttachment => new AttachmentDTO
                 {
-                    id = taskAttachment.AttachmentId,
-                    fileName = taskAttachment.FileName,
+                    Id = taskAttachment.Id,
+                    Filename = taskAttachment.Filename,
                     createdDate = taskAttachment.CreatedAt,
                     on = taskAttachment.CreatorId
                 }).ToList(),
@@ -113,14 +112,22 @@ namespace DordeTro.Services
                     SignatureId  =t.TasksTaskSolutionValue.FileId,
                     Attachments = t.TasksTaskAttachments.Where(att=>att.TaskSolutionId==t.TasksTaskSolutionValue.Id).Select(taskAttachment => new AttachmentDTO
                     {
-                        id = taskAttachment.AttachmentId,
-                        fileName = taskAttachment.FileName,
+                        Id = taskAttachment.Id,
+                        Filename = taskAttachment.Filename,
                         createdDate = taskAttachment.CreatedAt,
                         on = taskAttachment.CreatorId
                     }).ToList()
                 }
 
             }).ToList();
+        }
+
+        /// <summary>
+        /// The unit's users, keyed by user id, to resolve the tasks' agents and watchers.
+        /// </summary>
+        private async Task<Dictionary<int, TaskAgentDTO>> GetAgentsDictionary(ApplicationInfoDTO appInfo, List<Task> tasks, int unitId, int langId)
+        {
+            return (await GetTaskUsers(unitId)).ToDictionary(a => a.Id);
         }
 
         /// <summary>
@@ -133,7 +140,7 @@ namespace DordeTro.Services
             // 10, the 21st to 30th matching tasks are returned, each still carrying at most 3
             // activities and 5 attachments.
             var tasks = _taskDB.TasksTasks
-                .Where(task => task.EncodedTicketId == filters.EncodedTicketId)
+                .Where(task => task.EncodedTicketId == filters.ticketId)
                 .Include(task => task.TaskSolutionType)
                     .ThenInclude(solType => solType.TasksTaskSolutionTypeTrs)
                 .Include(task => task.Progress)
@@ -145,11 +152,11 @@ namespace DordeTro.Services
                 .Include(task => task.TasksTaskWatchers)
                 // The activities and the attachements have silent paginations, 3 activities and 5 attachments maximum
                 .Include(task => task.TasksTaskActivities.OrderBy(taskActivity => taskActivity.Id).OrderByDescending(taskActivity => taskActivity.Id).Take(3))
-                .Include(task => task.TasksTaskKanbanOrders.Where(kanban => kanban.TasksTaskKanbanType.UserId == filters.AgentId))
+                .Include(task => task.TasksTaskKanbanOrders.Where(kanban => (filters.agentIds ?? new int?[0]).Contains(kanban.TasksTaskKanbanType.UserId)))
                 .Include(task => task.TasksTaskAttachments.OrderBy(taskAttachment => taskAttachment.Id).Take(5))
                 .AsSplitQuery()
-                .Skip(filters.Offset)
-                .Take(filters.Limit)
+                .Skip(((filters.page ?? 1) - 1) * (filters.limit ?? 10))
+                .Take(filters.limit ?? 10)
                 .ToList();
 
             // We need also to create a dictionary containing the agents
@@ -203,13 +210,13 @@ namespace DordeTro.Services
                     delable = taskActivity.Deleable ?? true,
                     edable = taskActivity.Editable ?? true,
                     st = taskActivity.StarterList,
-                    id = taskActivity.Id
-                }).OrderBy(ta => ta.id).ToList() : new List<TaskActivityDTO>(),
+                    Id = taskActivity.Id
+                }).OrderBy(ta => ta.Id).ToList() : new List<TaskActivityDTO>(),
 
                 Attachments = t.TasksTaskAttachments.Where(taskAttachment => taskAttachment.Deleted == false).Select(taskAttachment => new AttachmentDTO
                 {
-                    id = taskAttachment.AttachmentId,
-                    fileName = taskAttachment.FileName,
+                    Id = taskAttachment.Id,
+                    Filename = taskAttachment.Filename,
                     createdDate = taskAttachment.CreatedAt,
                     on = taskAttachment.CreatorId
                 }).ToList(),
@@ -225,8 +232,8 @@ namespace DordeTro.Services
                     SignatureId = t.TasksTaskSolutionValue.FileId,
                     Attachments = t.TasksTaskAttachments.Where(att => att.TaskSolutionId == t.TasksTaskSolutionValue.Id).Select(taskAttachment => new AttachmentDTO
                     {
-                        id = taskAttachment.AttachmentId,
-                        fileName = taskAttachment.FileName,
+                        Id = taskAttachment.Id,
+                        Filename = taskAttachment.Filename,
                         createdDate = taskAttachment.CreatedAt,
                         on = taskAttachment.CreatorId
                     }).ToList()

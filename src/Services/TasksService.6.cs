@@ -1,29 +1,13 @@
 using System.Linq.Expressions;
-using DevExpress.Data.Linq;
-using DevExpress.Data.Linq.Helpers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
-using DordeTro.DTOs.Common.ActivityLogs;
 using DordeTro.DTOs.Common.Dashboard;
-using DordeTro.DTOs.Common.Tables;
-using DordeTro.DTOs.DocumentManagement;
 using DordeTro.DTOs.Tasks;
 using DordeTro.DTOs.TaskSolutions;
 using DordeTro.DTOs.TaskSolutionTypes;
-using DordeTro.Enums;
 using DordeTro.Interfaces;
-using DordeTro.Middlewares;
-using DordeTro.ViewModels.Common;
-using DordeTro.ViewModels.Common.ActivityLogs;
-using DordeTro.ViewModels.Common.Dashboard;
-using DordeTro.ViewModels.Common.Tables;
-using DordeTro.ViewModels.DocumentManagement;
-using DordeTro.ViewModels.Tasks;
-using DordeTro.ViewModels.TaskSolutions;
-using DordeTro.ViewModels.TaskSolutionTypes;
-using PELVAVIOTasksDB.Context;
 using PELVAVIOTasksDB.Models.ContextGeneral;
 
 namespace DordeTro.Services;
@@ -154,7 +138,7 @@ public partial class TasksService : ITasksService
                     StartedDate = a.StartedDate,
                     EndedDate = a.EndedDate,
                     Description = a.Description,
-                    IsFinished = a.IsFinished,
+                    IsFinished = a.IsFinished ?? false,
                     CreatedDate = a.CreatedDate,
                     AdditionalNotes = a.AdditionalNotes,
                     SortOrder = a.SortOrder,

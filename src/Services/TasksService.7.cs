@@ -6,14 +6,10 @@ using System.Linq.Expressions;
 using System.Runtime.ExceptionServices;
 using Microsoft.EntityFrameworkCore;
 using PELVAVIOTasksDB.Models.ContextGeneral;
-using PELVAVIODocumentSystem.Models.DTOs.Document.Results;
-using PELVAVIODocumentManagementSystem_Backend_Service.Interfaces;
 
 using DordeTro.Types;
-using static DordeTro.Types.Errors;
 using DordeTro.DTOs.Common;
 using DordeTro.Interfaces;
-using DordeTro.DTOs.Common.Tasks;
 using DordeTro.DTOs.Common.Dashboard;
 
 namespace DordeTro.Services
@@ -23,7 +19,7 @@ namespace DordeTro.Services
         #region Create Update Remove
      
 
-        public async Task<bool> deleteTask(int taskId, int unitId)
+        public async Task<bool> DeleteTask(int taskId, int unitId)
         {
             // Children, the board order row and the task are removed under one transaction, so a
             // failure anywhere leaves the task and its related rows as they were.
@@ -110,7 +106,7 @@ namespace DordeTro.Services
             {
                 TaskId = task.Id,
                 CreatedBy = 0,
-                CreateDate = DateTime.Now,
+                CreatedDate = DateTime.Now,
                 ActivityType = (int)ActivityType.DepartmentMove,
                 ActivityDescriptionCode = "5.4",
                 Status = (int)RequestStatus.New

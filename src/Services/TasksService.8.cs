@@ -1,33 +1,19 @@
-using DevExpress.Xpo.Logger.Transport;
-using DevExpress.XtraExport.Helpers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading.Tasks;
-using PELVAVIOApiCore.Error;
 using PELVAVIOAuthenticatorDB.Models;
 using PELVAVIOAuthService.Results;
-using PELVAVIOAuthService.Services;
-using PELVAVIODocumentManagementSystem_Backend_Service.DTOs.FileManagerTasks;
-using PELVAVIODocumentManagementSystem_Services_Library.Interfaces;
 using DordeTro.Errors;
 using DordeTro.Interfaces;
 using PELVAVIOTasksDB.Models.ContextGeneral;
 using PELVAVIOTasksDB.Models.ContextGeneral.Enums;
-using PELVAVIOTasksDB.Models.ContextRRHH;
-using PELVAVIOTasksDB.Models.ContextRRHH.Interfaces;
-using PELVAVIOTasksDB.Models.ContextTaskKanban;
-using PELVAVIOTasksDB.Models.ContextTaskKanban.Enums;
-using PELVAVIOTasksDB.Models.Enums;
-using PELVAVIOTasksDB.Models.Interfaces;
-using PELVAVIOTasksDB.Models.Interfaces.ContextGeneral;
 
 namespace DordeTro.Services
 {

@@ -1,19 +1,11 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using System.Security.Principal;
-using PELVAVIOAuthService.Dtos;
 using PELVAVIOAuthService.Errors;
 using PELVAVIOAuthService.Results;
-using PELVAVIOAuthService.Utils;
-using PELVAVIODocumentManagementSystem_Backend_Service.ERP;
 using DordeTro.DTOs.Tasks;
 using DordeTro.DTOs.TaskSolutionTypes;
-using DordeTro.DTOs.TaskStatuses;
-using DordeTro.DTOs.TaskTypes;
-using DordeTro.Helpers;
 using DordeTro.Interfaces;
-using DordeTro.Utils;
-using DordeTro_Service.Errors;
 using PELVAVIOTasksDB.Models.ContextGeneral;
 
 namespace DordeTro.Services

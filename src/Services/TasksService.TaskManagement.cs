@@ -5,11 +5,6 @@ using System.Linq;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using Azure;
-using DevExpress.Data.XtraReports.Wizard.Presenters;
-using DevExpress.Xpo.Logger.Transport;
-using DocumentFormat.OpenXml.Spreadsheet;
-using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.AspNetCore.Localization;
@@ -17,37 +12,18 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Configuration;
-using NPOI.SS.Formula.Functions;
-using NPOI.XWPF.UserModel;
-using Org.BouncyCastle.Asn1.Cmp;
-using TaskLibrary.Extensions;
-using TaskLibrary.Helpers;
-using PELVAVIOApiCore.Error;
 using PELVAVIOAuthenticatorDB.Models;
 using PELVAVIOAuthService.Results;
-using PELVAVIOAuthService.Services;
-using PELVAVIODocumentManagementSystem_Backend_Service.DTOs;
-using PELVAVIODocumentManagementSystem_Backend_Service.DTOs.FileManagerTasks;
-using PELVAVIODocumentManagementSystem_Services_Library.Interfaces;
-using DordeTro.DTOs.CampusAi;
-using DordeTro.DTOs.IaAnalisisTask;
 using DordeTro.Errors;
 using DordeTro.Interfaces;
 using PELVAVIOTasksDB.Models.ContextGeneral;
 using PELVAVIOTasksDB.Models.ContextGeneral.Enums;
-using PELVAVIOTasksDB.Models.Interfaces;
-using PELVAVIOTasksDB.Models.Interfaces.ContextGeneral;
-using DordeTro.DTOs.IA_Service;
 using System.Text.Json;
-using static iText.Svg.SvgConstants;
-using PELVAVIOTasksDB.Models.ContextTaskKanban.Enums;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory;
 using JsonSerializer = System.Text.Json.JsonSerializer;
-using PELVAVIOTasksDB.Models.ContextGeneral.ViewEntities;
 using DordeTro.DTOs.Tasks;
 using DordeTro.DTOs.Common;
-using PELVAVIOTasksDB.Models.ContextTaskKanban;
-using DordeTro.DTOs.Kanban;
+using DordeTro.DTOs.Common.Enums;
 using Microsoft.Extensions.Logging;
 
 namespace DordeTro.Services
@@ -78,7 +54,7 @@ namespace DordeTro.Services
                 // runs inside the open transaction.
                 await UpdateKanbanAfterProgressChanged(task, 3);
                 await FinishAllActivities(taskId);
-                task.ProgressId = (int)ETasksTaskProgress.Finished;
+                task.ProgressId = (int)ProgressTypes.Completed;
 
 
                 // File solutions store exactly the first uploaded file; files must hold at least

@@ -137,17 +137,17 @@ namespace DordeTro.Services
                    (filters.priorityIds == null || filters.priorityIds.Length == 0 || filters.priorityIds.Contains(t.PriorityId)) &&
                    (filters.typeIds == null || filters.typeIds.Length == 0 || filters.typeIds.Contains(t.TypeTypeId)) &&
                    (!filters.isUrgent || t.DueDate < DateTime.UtcNow) &&
-                   (string.IsNullOrEmpty(filters.filterString) ||
-                       t.Id.ToString().Contains(filters.filterString) ||
-                       t.Subject.Contains(filters.filterString) ||
-                       t.Description.Contains(filters.filterString))
+                   (string.IsNullOrEmpty(filters.subject) ||
+                       t.Id.ToString().Contains(filters.subject) ||
+                       t.Subject.Contains(filters.subject) ||
+                       t.Description.Contains(filters.subject))
             );
 
             // Added only when an agent is given, and unlike GetTasksDataSource this matches the
             // responsible agent rather than any agent on the task.
-            if (filters.agentId != null)
+            if (filters.agentIds?.Length > 0)
             {
-                mainQuery = mainQuery.Where(t => t.TasksTaskAgents.Any(a => a.AgentId == filters.agentId && a.IsResponsible == true));
+                mainQuery = mainQuery.Where(t => t.TasksTaskAgents.Any(a => filters.agentIds.Contains(a.AgentId) && a.IsResponsible == true));
             }
 
             // The Include calls feed a Select projection, so the projection alone decides which
@@ -237,7 +237,7 @@ namespace DordeTro.Services
             {
                 // The direction only applies when a column is named; without one the database
                 // order is returned as it stands.
-                if (filters.OrderByDescending)
+                if (filters.orderAsc == false)
                 {
                     // Throws NullReferenceException if any task lacks the Priority or Progress
                     // chosen as key, because the key selector dereferences it with the

@@ -1,7 +1,4 @@
-using Common.Api.Helpers;
-using Common.API.Exceptions;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.IdentityModel.Tokens;
 using System.Linq;
 using System.Linq.Expressions;
 using DordeTro.DTOs.TaskSolutionTypes;

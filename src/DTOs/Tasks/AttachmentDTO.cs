@@ -14,6 +14,13 @@ namespace DordeTro.DTOs.Tasks
         public int UnitId { get; set; }
         public UtilityDTO UploadedBy { get; set; }
         public DateTime? UploadedDate { get; set; }
+        public DateTime? createdDate { get; set; }
+        public int? on { get; set; }
+        public int? FileId { get; set; }
+        public int? LatestCommentsFileId { get; set; }
+        public int? CommentsCount { get; set; }
+        public int? TaskActivityId { get; set; }
+        public int? TaskSolutionId { get; set; }
 
 
     }

@@ -11,6 +11,10 @@ namespace DordeTro.DTOs.Tasks
     /// </summary>
     public class TaskDTO
     {
+        /// <summary>
+        /// Which list the task comes from, such as "agent".
+        /// </summary>
+        public string? Type { get; set; }
         public int Id { get; set; }
         public int CreatedById { get; set; }
         public string Subject { get; set; }
@@ -56,6 +60,8 @@ namespace DordeTro.DTOs.Tasks
         public TaskProgressDTO? Progress { get; set; }
 
         public TaskPriorityDTO? Priority { get; set; }
+
+        public bool IsOverdue { get; set; }
 
 
 

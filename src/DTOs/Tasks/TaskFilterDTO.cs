@@ -14,12 +14,15 @@ namespace DordeTro.DTOs.Tasks
         public string? subject { get; set; }
         public bool? orderAsc { get; set; }
         public string? orderByColumn { get; set; }
+        public int?[]? agentIds { get; set; }
+        public int?[]? priorityIds { get; set; }
+        public int?[]? progressIds { get; set; }
+        public int?[]? typeIds { get; set; }
+        public int? sourceTypeId { get; set; }
         /// <summary>
-        /// Ids come as strings, so they need parsing before use as numbers.
+        /// Keeps only tasks whose due date has passed.
         /// </summary>
-        public List<string>? agentIds { get; set; }
-        public List<string>? priorityIds { get; set; }
-        public List<string>? progressIds { get; set; }
+        public bool isUrgent { get; set; }
         public DateTime? fromDueDate { get; set; }
         public DateTime? toDueDate { get; set; }
         public string? ticketId { get; set; }

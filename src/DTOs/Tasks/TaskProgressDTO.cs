@@ -7,5 +7,9 @@ namespace DordeTro.DTOs.Tasks
     {
         public int Id { get; set; }
         public string? Name { get; set; }
+        public string? Color { get; set; }
+        public string? IpAddress { get; set; }
+        public DateTime? CreatedAt { get; set; }
+        public DateTime? UpdatedAt { get; set; }
     }
 }

@@ -1,8 +1,6 @@
-using Common.API.Exceptions;
 using PELVAVIOTasksDB.Models.ContextGeneral;
 using DordeTro.DTOs.TaskSolutions;
 using DordeTro.DTOs.TaskSolutionTypes;
-using Common.Api.Helpers;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using System.Linq.Expressions;
@@ -44,6 +42,36 @@ namespace DordeTro.DTOs.Tasks
                     SignatureId = x.Task.TasksTaskSolutionValue.FileId
                 } : null,
             };
+        }
+
+        /// <summary>
+        /// Projection of tasks to the flat ticket view, with the task's first agent.
+        /// </summary>
+        public static IQueryable<TicketTaskDTO> MapToTicketTaskDTO(IQueryable<TasksTask> tasks)
+        {
+            return tasks.Select(t => new TicketTaskDTO
+            {
+                Id = t.Id,
+                TaskSolutionTypeId = t.TaskSolutionTypeId,
+                AgentId = t.TasksTaskAgents.Select(a => a.AgentId).FirstOrDefault() ?? 0,
+                AgentName = t.TasksTaskAgents.Select(a => a.Agent!.UserName).FirstOrDefault() ?? string.Empty,
+                CreatedById = t.CreatedBy,
+                Subject = t.Subject,
+                CreatedAt = t.CreatedAt,
+                IsFinished = t.IsFinished,
+                SolutionHint = t.SolutionHint,
+                EncodedTicketId = t.EncodedTicketId,
+                FinishedAt = t.FinishedAt,
+                DueDate = t.DueDate,
+                Solution = t.TasksTaskSolutionValue != null ? new TaskSolutionDTO
+                {
+                    Id = t.TasksTaskSolutionValue.Id,
+                    SolutionTypeId = t.TaskSolutionTypeId,
+                    StringValue = t.TasksTaskSolutionValue.StringValue,
+                    NumberValue = t.TasksTaskSolutionValue.NumberValue,
+                    SignatureId = t.TasksTaskSolutionValue.FileId
+                } : null,
+            });
         }
 
         /// <summary>

@@ -1,0 +1,6 @@
+namespace DordeTro.Types;
+
+public enum RequestStatus
+{
+    New
+}
