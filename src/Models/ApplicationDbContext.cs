@@ -49,6 +49,7 @@ public class ApplicationDbContext(DbContextOptions<ApplicationDbContext> options
         modelBuilder.Entity<TasksTaskPriorityTranslation>().HasOne<TasksTaskPriority>().WithMany(p => p.TasksTaskPriorityTranslations).HasForeignKey(t => t.PriorityTypeId);
         modelBuilder.Entity<TasksTaskPriorityUnitRestriction>().HasOne<TasksTaskPriority>().WithMany(p => p.UnitRestrictionRel).HasForeignKey(r => r.PriorityId);
         modelBuilder.Entity<TasksTaskTemplate>().HasOne<TasksTaskTemplateCollection>().WithMany(c => c.TasksTaskTemplates).HasForeignKey(t => t.TaskTemplateCollectionId);
+        modelBuilder.Entity<TasksTaskProgress>().Property(p => p.Id).ValueGeneratedNever();
         modelBuilder.Entity<UsersView>().Property(u => u.Id).ValueGeneratedNever();
         modelBuilder.Entity<PersonsView>().Property(p => p.Id).ValueGeneratedNever();
         modelBuilder.Entity<UnitsView>().Property(u => u.Id).ValueGeneratedNever();
