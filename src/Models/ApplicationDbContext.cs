@@ -43,8 +43,19 @@ public class ApplicationDbContext(DbContextOptions<ApplicationDbContext> options
         {
             e.HasOne(t => t.CreatedByUser).WithMany().HasForeignKey(t => t.CreatedBy);
             e.HasOne(t => t.TasksTaskSolutionValue).WithOne().HasForeignKey<TasksTaskSolutionValue>(v => v.TaskId);
+            e.HasMany(t => t.TasksTaskAgents).WithOne().HasForeignKey(a => a.TaskId);
+            e.HasMany(t => t.TasksTaskWatchers).WithOne().HasForeignKey(w => w.TaskId);
+            e.HasMany(t => t.TasksTaskActivities).WithOne().HasForeignKey(a => a.TaskId);
+            e.HasMany(t => t.TasksTaskAttachments).WithOne().HasForeignKey(a => a.TaskId);
+            e.HasMany(t => t.TasksTaskKanbanOrders).WithOne().HasForeignKey(k => k.TaskId);
+            e.HasMany(t => t.UserTasks).WithOne().HasForeignKey(u => u.TaskId);
         });
-        modelBuilder.Entity<TasksTaskAgent>().HasOne(a => a.Agent).WithMany().HasForeignKey(a => a.AgentId);
+        modelBuilder.Entity<TasksTaskAgent>(e =>
+        {
+            e.HasOne(a => a.Agent).WithMany().HasForeignKey(a => a.AgentId);
+            e.HasMany(a => a.TasksTaskAgentInitials).WithOne().HasForeignKey(i => i.TaskAgentId);
+        });
+        modelBuilder.Entity<TasksTaskSolutionTypeTr>().HasOne<TasksTaskSolutionType>().WithMany(t => t.TasksTaskSolutionTypeTrs).HasForeignKey(t => t.TaskSolutionTypeId);
         modelBuilder.Entity<TasksTaskProgressTranslation>().HasOne<TasksTaskProgress>().WithMany(p => p.TasksTaskProgressTranslations).HasForeignKey(t => t.ProgressTypeId);
         modelBuilder.Entity<TasksTaskPriorityTranslation>().HasOne<TasksTaskPriority>().WithMany(p => p.TasksTaskPriorityTranslations).HasForeignKey(t => t.PriorityTypeId);
         modelBuilder.Entity<TasksTaskPriorityUnitRestriction>().HasOne<TasksTaskPriority>().WithMany(p => p.UnitRestrictionRel).HasForeignKey(r => r.PriorityId);
