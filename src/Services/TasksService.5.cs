@@ -131,13 +131,13 @@ namespace DordeTro.Services
         }
 
         /// <summary>
-        /// Paged variant that selects only by filters.EncodedTicketId. filters.AgentId is used only
-        /// to pick the kanban board order.
+        /// Paged variant that selects only by filters.ticketId. filters.agentIds are used only to
+        /// pick the kanban board order.
         /// </summary>
         public async Task<List<TaskDTO>> ListPaginationTasks(ApplicationInfoDTO appInfo, int unitId, TaskFilterDTO filters, int langId)
         {
-            // Skip and Take apply to tasks, not to their included rows. With Offset 20 and Limit
-            // 10, the 21st to 30th matching tasks are returned, each still carrying at most 3
+            // Skip and Take apply to tasks, not to their included rows. With page 3 and limit 10,
+            // the 21st to 30th matching tasks are returned, each still carrying at most 3
             // activities and 5 attachments.
             var tasks = _taskDB.TasksTasks
                 .Where(task => task.EncodedTicketId == filters.ticketId)
@@ -163,7 +163,7 @@ namespace DordeTro.Services
             Dictionary<int, TaskAgentDTO> agentsDictionary = await GetAgentsDictionary(appInfo, tasks, unitId, langId);
             // Same mapping as ListTasks. Untranslated type, progress and priority become null, and
             // each translated name costs one query per task. Agents and watchers missing from the
-            // dictionary are omitted, and KanbanOrder defaults to 0 when filters.AgentId has no
+            // dictionary are omitted, and KanbanOrder defaults to 0 when filters.agentIds have no
             // order for the task.
             return tasks.Select(t => new TaskDTO()
             {
