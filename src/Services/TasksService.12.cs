@@ -48,17 +48,17 @@ namespace DordeTro.Services
                     Id = u.Id,
                     Name = u.UserName,
                     CountTaskMe = _taskDB.TasksTaskProgresses.Count(p =>
-                        p.ToUserId == $"_{u.Id}_" && p.FromUserId == meId),
+                        p.ToUserId == "_" + u.Id + "_" && p.FromUserId == meId),
                     CountTaskOfMeNotStarted = _taskDB.TasksTaskProgresses.Count(p =>
-                        p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 0),
+                        p.FromUserId == meId && p.ToUserId == "_" + u.Id + "_" && p.ProgressType == 0),
                     CountTaskOfMeOnProgress = _taskDB.TasksTaskProgresses.Count(p =>
-                        p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 1),
+                        p.FromUserId == meId && p.ToUserId == "_" + u.Id + "_" && p.ProgressType == 1),
                     CountTaskOfMeDone = _taskDB.TasksTaskProgresses.Count(p =>
-                        p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 3),
+                        p.FromUserId == meId && p.ToUserId == "_" + u.Id + "_" && p.ProgressType == 3),
                     CountTaskOfMeDelayed = _taskDB.TasksTaskProgresses.Count(p =>
-                        p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 4),
+                        p.FromUserId == meId && p.ToUserId == "_" + u.Id + "_" && p.ProgressType == 4),
                     CountTaskOfMeCanceled = _taskDB.TasksTaskProgresses.Count(p =>
-                        p.FromUserId == meId && p.ToUserId == $"_{u.Id}_" && p.ProgressType == 5)
+                        p.FromUserId == meId && p.ToUserId == "_" + u.Id + "_" && p.ProgressType == 5)
                 })
                 .ToListAsync();
         }

@@ -237,27 +237,12 @@ namespace DordeTro.Services
             return Result<int>.Success(tasksCount);
         }
 
+        /// <summary>
+        /// Reopens through SetTaskAsFinished, which also drops the solution and moves the card.
+        /// </summary>
         public async Task<bool> ReopenTaskAsync(int taskId, int unitId, int? progressId = null)
         {
-            var existingTask = await _taskDB.TasksTasks
-                .FirstOrDefaultAsync(t => t.Id == taskId && t.UnitId == unitId);
-            
-            if (existingTask == null)
-            {
-                return false;
-            }
-            
-            // Update the task properties to reopen it
-            existingTask.IsFinished = false;
-            // A null progressId leaves the task with no progress, and it then falls outside every
-            // ProgressId bucket in the creator statistics.
-            existingTask.ProgressId = progressId; // Reset progress to initial state or specified value
-            // Clearing FinishedAt lets a later finish stamp a new time, since FinishTaskAsync
-            // checks IsFinished.
-            existingTask.FinishedAt = null; // Clear the finished date since the task is being reopened
-
-            await _taskDB.Instance.SaveChangesAsync();
-            return true;
+            return await SetTaskAsFinished(taskId, unitId, progressId);
         }
 
 
