@@ -66,7 +66,7 @@ namespace DordeTro.Services
                     CreatedAt = t.CreatedAt,
                     FinishedAt = t.FinishedAt,
                     DueDate = t.DueDate,
-                    EstimatedDuration = (int)t.EstimatedDuration,
+                    EstimatedDuration = t.EstimatedDuration ?? 0,
                     StartedDate = t.StartedDate,
                     PlanId = t.PlanId,
                     Progress = t.Progress == null ? null : new TaskProgressDTO
@@ -177,7 +177,7 @@ namespace DordeTro.Services
                     CreatedAt = t.CreatedAt,
                     FinishedAt = t.FinishedAt,
                     DueDate = t.DueDate,
-                    EstimatedDuration = (int)t.EstimatedDuration,
+                    EstimatedDuration = t.EstimatedDuration ?? 0,
                     StartedDate = t.StartedDate,
                     PlanId = t.PlanId,
                     Progress = t.Progress == null ? null : new TaskProgressDTO
@@ -318,7 +318,7 @@ namespace DordeTro.Services
             }
 
             // Built in memory from the loaded entity, unlike the list methods, which project in
-            // the database. EstimatedDuration falls back to 0 here when the column is null.
+            // the database. EstimatedDuration falls back to 0 when the column is null.
             var dto = new TaskDTO
             {
                 Id = task.Id,
