@@ -1,6 +1,7 @@
 // Stand-in web server for the outside servers this library calls over HTTP, which can't be had
 // here: the document service's preview route and the ticketing service's ticket routes. It listens
-// on 127.0.0.1 at a free port and answers 401 to a request without a bearer token.
+// on 127.0.0.1 at a free port and answers 401 to a request whose Authorization header is not one
+// bearer token.
 
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -9,6 +10,7 @@ using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using System.Text.RegularExpressions;
 using PELVAVIODocumentManagementSystem_Backend;
 
 namespace StandIns;
@@ -43,7 +45,7 @@ public sealed class StandInServer : IAsyncDisposable
 
         app.Use(async (context, next) =>
         {
-            if (!context.Request.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.Ordinal))
+            if (!Regex.IsMatch(context.Request.Headers.Authorization.ToString(), @"^Bearer [^ ]+$"))
             {
                 context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                 return;

@@ -6,7 +6,6 @@ using PELVAVIOTasksDB.Contexts;
 using PELVAVIOTasksDB.Models.ContextGeneral;
 using DordeTro.DTOs.Tasks;
 using DordeTro.Interfaces;
-using DordeTro.Services;
 
 namespace DordeTro.Tests;
 
@@ -26,24 +25,18 @@ public class TaskEditingTests
     {
         var host = await TestHost.StartAsync();
         await host.AddUsers(7, 8, 9);
-        await host.Db(db =>
-        {
-            db.TasksTaskProgressTranslations.AddRange(new() { ProgressTypeId = 1, LanguageId = Lang, Name = "Offen" }, new() { ProgressTypeId = 2, LanguageId = Lang, Name = "Laufend" });
-            db.TasksTaskPriorityTranslations.Add(new() { PriorityTypeId = 2, LanguageId = Lang, Name = "Normal" });
-            return Task.CompletedTask;
-        });
         return host;
     }
 
     private static Task<int> Add(TestHost host, string subject, int[] agents, int[]? watchers = null, string[]? activities = null,
-        List<IFormFile>? files = null, string? ticket = null, int? progress = null) =>
+        List<IFormFile>? files = null, string? ticket = null, int? progress = null, int priority = 2, int dueInDays = 2, int unit = Unit) =>
         Run(host, s => s.AddTask(new TaskAddDTO
         {
-            Subject = subject, TaskSolutionTypeId = 1, Description = subject + " text", DueDate = DateTime.UtcNow.AddDays(2), StartedDate = DateTime.UtcNow,
+            Subject = subject, TaskSolutionTypeId = 1, Description = subject + " text", DueDate = DateTime.UtcNow.AddDays(dueInDays), StartedDate = DateTime.UtcNow,
             Agents = agents.Select(U).ToList(), Watchers = watchers?.Select(U).ToList(),
             Activities = activities?.Select(a => new TaskActivityDTO { Description = a }).ToList(),
-            Progress = progress is int p ? new TaskProgressDTO { Id = p } : null, Priority = new TaskPriorityDTO { Id = 2 },
-        }, 7, files ?? [], Unit, ticket));
+            Progress = progress is int p ? new TaskProgressDTO { Id = p } : null, Priority = new TaskPriorityDTO { Id = priority },
+        }, 7, files ?? [], unit, ticket));
 
     private static async Task<T> Read<T>(TestHost host, Func<ApplicationDbContext, Task<T>> read)
     {
@@ -60,8 +53,6 @@ public class TaskEditingTests
 
     private static Task<T> Run<T>(TestHost host, Func<ITasksService, Task<T>> call) => host.Run(call);
 
-    private static Task<T> Cast<T>(TestHost host, Func<TasksService, Task<T>> call) => host.Run<ITasksService, T>(s => call((TasksService)s));
-
     [Fact]
     public async Task AddedTaskReadsBackWithAgentsWatcherChecklistAttachmentAndCardAtColumnEnd()
     {
@@ -75,7 +66,7 @@ public class TaskEditingTests
         Assert.Equal([("a", 0), ("b", 1), ("c", 2)], task.Activities!.Select(a => (a.Description, a.OrderIndex ?? -1)));
         Assert.Equal(("plan.txt", "TASK-" + id), (task.Attachments!.Single().Filename, task.Attachments!.Single().Folder));
         Assert.True(Stored(host, id, "plan.txt"));
-        Assert.Equal(("Offen", "Normal"), (task.Progress!.Name, task.Priority!.Name));
+        Assert.Equal(("Open", "Normal"), (task.Progress!.Name, task.Priority!.Name));
         var cards = await Cards(host);
         Assert.Equal([(1, 0), (1, 1)], new[] { cards[first], cards[id] });
 
@@ -84,7 +75,7 @@ public class TaskEditingTests
         cards = await Cards(host);
         Assert.Equal([(1, 2), (1, 3)], fromTemplate.Select(r => cards[r.Id]));
 
-        var single = await Cast(host, s => s.AddTaskAsync(new TasksTask { Subject = "Raw", UnitId = Unit, CreatedBy = 8, TaskSolutionTypeId = 1 }));
+        var single = await Run(host, s => s.AddTaskAsync(new TasksTask { Subject = "Raw", UnitId = Unit, CreatedBy = 8, TaskSolutionTypeId = 1 }));
         var batch = new TaskAddBatchDTO { Tasks = [new TaskAddDTO { Subject = "B1", TaskSolutionTypeId = 1 }, new TaskAddDTO { Subject = "B2", TaskSolutionTypeId = 1 }] };
         Assert.True((await Run(host, s => s.AddBatch(batch.ToEntities("TCK", 9, Unit)))).IsSuccess);
         var byTicket = await Run(host, s => s.GetTasksForTicketAsync("TCK").ToListAsync());
@@ -96,8 +87,10 @@ public class TaskEditingTests
     public async Task ReadOneTaskByIdInItsUnitOnly()
     {
         await using var host = await StartAsync();
-        var id = await Add(host, "Read", [8, 7]);
+        var id = await Add(host, "Read", [8, 7], progress: 2, priority: 3);
 
+        var named = await Run(host, s => s.GetTaskById(id, Unit, Lang));
+        Assert.Equal(("In progress", "High"), (named.Progress!.Name, named.Priority!.Name));
         var found = await Run(host, s => s.GetByIdAsync(id));
         Assert.Equal(("Read", 8, "user8"), (found.Value!.Subject, found.Value.AgentId, found.Value.AgentName));
         Assert.True((await Run(host, s => s.GetByIdAsync(id + 50))).IsFailure);
@@ -106,35 +99,47 @@ public class TaskEditingTests
     }
 
     [Fact]
-    public async Task ListsFilterByAgentTicketProgressAndTextAndSort()
+    public async Task ListsShowTheLibrarysOwnRowsFilteredByUnitAgentTicketDueDateAndText()
     {
         await using var host = await StartAsync();
-        var alpha = await Add(host, "Alpha", [7, 8], ticket: "TCK-1");
-        var beta = await Add(host, "Beta", [8], progress: 2);
-        var gamma = await Add(host, "Gamma", [9]);
-        await host.Db(async db =>
-        {
-            (await db.TasksTaskAgents.SingleAsync(a => a.TaskId == alpha && a.AgentId == 7)).IsSelf = true;
-            (await db.TasksTaskAgents.SingleAsync(a => a.TaskId == beta)).IsResponsible = true;
-        });
+        var alpha = await Add(host, "Alpha", [7, 8], activities: ["check"], files: [File("plan.txt")], ticket: "TCK-1");
+        var beta = await Add(host, "Beta", [8], progress: 2, priority: 3, dueInDays: 10);
+        var gamma = await Add(host, "Gamma", [8, 9], dueInDays: 30);
+        var delta = await Add(host, "Delta", [7]);
+        await Add(host, "Elsewhere", [8], unit: 2);
+        await Run(host, s => s.AddBatch(new TaskAddBatchDTO { Tasks = [new TaskAddDTO { Subject = "Batch", TaskSolutionTypeId = 1 }] }.ToEntities(7, Unit)));
+        await Run(host, s => s.EditTask(new TaskUpdateDTO { Id = gamma, TaskSolutionTypeId = 2 }, 7, [], false, Unit));
+        Assert.True((await Run(host, s => s.FinishTaskAsync(gamma, [File("proof.txt")], Unit, 9))).IsSuccess);
         Task<List<TaskDTO>> List(TaskFilterDTO f) => Run(host, s => s.GetTasksList(f, Unit, Lang));
 
-        var own = Assert.Single(await Run(host, s => s.GetTasksDataSource(Unit, Lang, null, 7)));
-        Assert.Equal((alpha, "Offen", false), (own.Id, own.Progress!.Name, own.IsOverdue));
-        Assert.Equal([beta], (await List(new() { agentIds = [8] })).Select(t => t.Id));
+        var open = await Run(host, s => s.GetTasksDataSource(Unit, Lang, null, 8));
+        Assert.Equal([alpha, beta], open.Select(t => t.Id).Order());
+        Assert.Equal(["plan.txt"], open.Single(t => t.Id == alpha).Attachments!.Select(a => a.Filename));
+        Assert.Equal([alpha], (await Run(host, s => s.GetTasksDataSource(Unit, Lang, "TCK-1", null))).Select(t => t.Id));
+
+        Assert.Equal([alpha, beta, gamma], (await List(new() { agentIds = [8] })).Select(t => t.Id).Order());
+        Assert.Equal([beta], (await List(new() { agentIds = [8], fromDueDate = DateTime.UtcNow.AddDays(5), toDueDate = DateTime.UtcNow.AddDays(20) })).Select(t => t.Id));
         Assert.Equal([gamma], (await List(new() { subject = "amm" })).Select(t => t.Id));
         Assert.Equal([beta], (await List(new() { progressIds = [2] })).Select(t => t.Id));
-        Assert.Equal([beta, alpha, gamma], (await List(new() { orderByColumn = "ProgressId", orderAsc = false })).Select(t => t.Id));
+        var byPriority = await List(new() { orderByColumn = "PriorityId", orderAsc = true });
+        Assert.Equal(new int?[] { null, 2, 2, 2, 3 }, byPriority.Select(t => t.Priority?.Id));
+        var solved = byPriority.Single(t => t.Id == gamma);
+        Assert.Equal((0, "proof.txt"), (solved.Attachments!.Count, solved.Solution!.Attachments!.Single().Filename));
 
-        var listed = await Cast(host, s => s.ListTasks(new ApplicationInfoDTO(), Unit, "TCK-1", 9, Lang));
+        var board = await Run(host, s => s.GetKanbanOrderAsync(Unit, null, Lang, null));
+        var card = board.Single(t => t.Id == gamma);
+        Assert.Equal((0, solved.Solution.Attachments[0].Id, "TaskAttachment"), (card.Attachments!.Count, card.Solution!.Attachments!.Single().Id, card.TaskSolutionType.Name));
+        Assert.Equal([0, 1, 0], new[] { alpha, delta, beta }.Select(id => board.Single(t => t.Id == id).KanbanOrder));
+
+        var listed = await Run(host, s => s.ListTasks(new ApplicationInfoDTO(), Unit, "TCK-1", 9, Lang));
         Assert.Equal([alpha, gamma], listed.Select(t => t.Id).Order());
         Assert.Equal([7, 8], listed.Single(t => t.Id == alpha).Agents!.Select(a => a.Id));
-        var page = await Cast(host, s => s.ListPaginationTasks(new ApplicationInfoDTO(), Unit, new TaskFilterDTO { ticketId = "TCK-1", page = 1, limit = 1 }, Lang));
+        Assert.Equal(["check"], listed.Single(t => t.Id == alpha).Activities!.Select(a => a.ct));
+        Assert.Equal(["proof.txt"], listed.Single(t => t.Id == gamma).Solution!.Attachments!.Select(a => a.Filename));
+        var page = await Run(host, s => s.ListPaginationTasks(new ApplicationInfoDTO(), Unit, new TaskFilterDTO { ticketId = "TCK-1", page = 1, limit = 1 }, Lang));
         Assert.Equal([alpha], page.Select(t => t.Id));
-        var board = await Cast(host, s => s.GetKanbanOrderAsync(Unit, null, Lang, 8));
-        Assert.Equal([alpha, beta], board.Select(t => t.Id).Order());
 
-        Assert.Equal(3, await Run(host, s => s.GetTasksQueryable(Unit).CountAsync()));
+        Assert.Equal(5, await Run(host, s => s.GetTasksQueryable(Unit).CountAsync()));
         var mine = await Run(host, s => s.GetTasksForUserQueryable(8, Unit, true, null).ToListAsync());
         Assert.Equal([alpha, beta], mine.Select(t => t.Id).Order());
         Assert.Empty(await Run(host, s => s.GetTasksForUserQueryable(8, Unit, false, 9).ToListAsync()));
@@ -156,7 +161,7 @@ public class TaskEditingTests
         }, 7, [File("new.txt")], true, Unit)));
 
         var task = await Run(host, s => s.GetTaskById(id, Unit, Lang));
-        Assert.Equal(("New", "Old text", "Laufend"), (task.Subject, task.Description, task.Progress!.Name));
+        Assert.Equal(("New", "Old text", "In progress"), (task.Subject, task.Description, task.Progress!.Name));
         Assert.Equal([8, 9], task.Agents!.Select(a => a.Id));
         Assert.Empty(task.Watchers!);
         Assert.Equal([(b, "b2", true, 0), (task.Activities![1].Id, "d", false, 1)], task.Activities!.Select(a => (a.Id, a.Description, a.IsFinished, a.OrderIndex ?? -1)));
@@ -188,10 +193,10 @@ public class TaskEditingTests
         Assert.Equal(0, await Read(host, db => db.TasksTaskAgents.CountAsync(a => a.TaskId == first)) + await Read(host, db => db.TasksTaskAttachments.CountAsync()));
         Assert.Equal(new Dictionary<int, (int, int)> { [second] = (1, 0), [third] = (1, 1) }, await Cards(host));
 
-        Assert.True((await Cast(host, s => s.DeleteTask(second))).IsSuccess);
-        Assert.True((await Cast(host, s => s.DeleteTask(second))).IsFailure);
-        Assert.True((await Cast(host, s => s.DeleteTaskAsync(third))).IsSuccess);
-        Assert.True((await Cast(host, s => s.DeleteTaskAsync(third))).IsFailure);
+        Assert.True((await Run(host, s => s.DeleteTask(second))).IsSuccess);
+        Assert.True((await Run(host, s => s.DeleteTask(second))).IsFailure);
+        Assert.True((await Run(host, s => s.DeleteTaskAsync(third))).IsSuccess);
+        Assert.True((await Run(host, s => s.DeleteTaskAsync(third))).IsFailure);
         Assert.Equal(0, await Read(host, db => db.TasksTasks.CountAsync()));
         Assert.Empty(await Cards(host));
     }
@@ -222,6 +227,22 @@ public class TaskEditingTests
     }
 
     [Fact]
+    public async Task EachUnitsColumnsStayNumberedFromZeroAfterAddingFinishingAndDeleting()
+    {
+        await using var host = await StartAsync();
+        int a = await Add(host, "A", [7]), x = await Add(host, "X", [7], unit: 2), b = await Add(host, "B", [7]), y = await Add(host, "Y", [7], unit: 2);
+        int c = await Add(host, "C", [7]), z = await Add(host, "Z", [7], unit: 2), d = await Add(host, "D", [7]);
+
+        Assert.True((await Run(host, s => s.FinishTaskAsync(x))).IsSuccess);
+        Assert.True((await Run(host, s => s.FinishTaskAsync(a))).IsSuccess);
+        Assert.True(await Run(host, s => s.DeleteTask(y, 2)));
+        Assert.True(await Run(host, s => s.DeleteTask(b, Unit)));
+        var w = await Add(host, "W", [7], unit: 2);
+
+        Assert.Equal(new Dictionary<int, (int, int)> { [a] = (3, 0), [c] = (1, 0), [d] = (1, 1), [x] = (3, 0), [z] = (1, 0), [w] = (1, 1) }, await Cards(host));
+    }
+
+    [Fact]
     public async Task TickingChecklistActivitiesSetsTheTaskPercentage()
     {
         await using var host = await StartAsync();
@@ -240,7 +261,7 @@ public class TaskEditingTests
         Assert.False(await Tick(ids[1], true, unit: 2));
         Assert.False(await Tick(999, true));
 
-        Assert.True(await Cast(host, s => s.UpdateTaskActivityCheck(new UpdateFinishActivityDTO { Id = ids[1], IsFinished = true }, Unit)));
+        Assert.True(await Run(host, s => s.UpdateTaskActivityCheck(new UpdateFinishActivityDTO { Id = ids[1], IsFinished = true }, Unit)));
         Assert.True((await Run(host, s => s.GetTaskById(id, Unit, Lang))).Activities![1].IsFinished);
         Assert.Equal(33, await Percentage());
     }

@@ -7,7 +7,6 @@ using PELVAVIOTasksDB.Models.ContextGeneral;
 using DordeTro.DTOs.Common.Dashboard;
 using DordeTro.DTOs.Tasks;
 using DordeTro.Interfaces;
-using DordeTro.Services;
 using PELVAVIODocumentManagementSystem_Backend;
 
 namespace DordeTro.Tests;
@@ -26,8 +25,7 @@ public class TaskLifecycleTests
             Activities = steps.Select(d => new TaskActivityDTO { Description = d }).ToList(),
         }, creator, [], U, null));
 
-    private static Task<T> Svc<T>(TestHost host, Func<TasksService, Task<T>> call) =>
-        host.Run<ITasksService, T>(s => call((TasksService)s));
+    private static Task<T> Svc<T>(TestHost host, Func<ITasksService, Task<T>> call) => host.Run(call);
 
     private static async Task<TasksTask> Load(TestHost host, int id)
     {
@@ -125,8 +123,6 @@ public class TaskLifecycleTests
             db.TasksTaskProgressTranslations.Add(new TasksTaskProgressTranslation { ProgressTypeId = 1, LanguageId = 2, Name = "Offen" });
             db.TasksTaskPriorityTranslations.Add(new TasksTaskPriorityTranslation { PriorityTypeId = 3, LanguageId = 2, Name = "Hoch" });
             db.TasksTaskSolutionTypeTrs.Add(new TasksTaskSolutionTypeTr { TaskSolutionTypeId = 1, LanguageId = 2, Name = "Datei" });
-            db.Add(new TasksTaskPriorityUnitRestriction { PriorityId = 2, UnitId = U, IsActive = true });
-            db.Add(new TasksTaskPriorityUnitRestriction { PriorityId = 3, UnitId = U, IsActive = false });
             return Task.CompletedTask;
         });
 
@@ -140,7 +136,8 @@ public class TaskLifecycleTests
         Assert.Equal(["Unknown", "Offen", "InProgress", "Done", "Pending"], (await Svc(host, s => s.GetProgresssList(U, 2))).OrderBy(p => p.Id).Select(p => p.Name));
         Assert.Equal(["Unknown", "Offen", "InProgress", "Pending"], (await Svc(host, s => s.GetTaskProgressesAsync(U, 2))).OrderBy(p => p.Id).Select(p => p.Name));
 
-        Assert.Equal([2], (await Svc(host, s => s.GetTasksPriorities(U, 2))).Select(p => p.Id));
+        Assert.Equal([1, 2, 3], (await Svc(host, s => s.GetTasksPriorities(U, 1))).Select(p => p.Id).Order());
+        Assert.Empty(await Svc(host, s => s.GetTasksPriorities(2, 1)));
         var priorities = await Svc(host, s => s.GetPriorityList(U, 2));
         Assert.Equal(["Low", "Normal", "Hoch"], priorities.OrderBy(p => p.Id).Select(p => p.Name));
 
@@ -196,23 +193,12 @@ public class TaskLifecycleTests
     {
         await using var host = await TestHost.StartAsync();
         await host.AddUsers(1, 2);
-        var ids = new List<int>();
-        foreach (var creator in new[] { 1, 1, 1, 2, 2 })
-        {
-            ids.Add(await NewTask(host, creator, [creator]));
-        }
         DateTime[] created = [new(2024, 1, 10), new(2024, 1, 20), new(2024, 3, 5), new(2024, 3, 6), new(2023, 12, 20)];
-        await host.Db(async db =>
-        {
-            var tasks = await db.TasksTasks.OrderBy(t => t.Id).ToListAsync();
-            for (var i = 0; i < tasks.Count; i++)
-            {
-                tasks[i].CreatedAt = created[i];
-                tasks[i].DueDate = created[i].AddDays(7);
-            }
-            tasks[1].DueDate = DateTime.UtcNow.AddDays(30);
-        });
-        await Svc(host, s => s.FinishTaskAsync(ids[2]));
+        int[] creators = [1, 1, 1, 2, 2];
+        var tasks = created.Select((c, i) => new TasksTask { Subject = "Task", UnitId = U, CreatedBy = creators[i], TaskSolutionTypeId = 1, ProgressId = 1,
+            CreatedAt = c, DueDate = i == 1 ? DateTime.UtcNow.AddDays(30) : c.AddDays(7) }).ToList();
+        await Svc(host, s => s.AddBatch(tasks));
+        await Svc(host, s => s.FinishTaskAsync(tasks[2].Id));
 
         var from = new DateTime(2024, 1, 1);
         var to = new DateTime(2024, 4, 1);
@@ -232,7 +218,7 @@ public class TaskLifecycleTests
         Assert.Equal([new("user1", 1), new("user2", 1)], overdue.OrderBy(o => o.Name));
 
         var byProgress = await Svc(host, s => s.GetNameWithCountGroupBy(from, to, U));
-        Assert.Equal([(1, 2), (3, 1)], byProgress.Select(g => (g.ProgressId, g.Count)));
+        Assert.Equal([(1, "مفتوحة", 2), (3, "منجزة", 1)], byProgress.Select(g => (g.ProgressId, g.Name, g.Count)));
     }
 
     [Fact]

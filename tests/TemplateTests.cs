@@ -59,7 +59,9 @@ public class TemplateTests
         var first = Assert.Single(all);
         Assert.Equal(["Desk:Datei", "Badge:TaskAttachment"], first.TaskTemplates.Select(t => $"{t.Subject}:{t.TaskSolutionType.Name}"));
         var kept = first.TaskTemplates[0].Id;
-        Assert.Equal(2, (await host.Run<ITaskTemplateService, List<TaskTemplateDTO>>(s => s.GetTemplatesOfCollectionAsync(id, 1).ToListAsync())).Count);
+        Assert.True((await host.Run<ITaskTemplateService, Result<int>>(s => s.UpdateTemplateAsync(new TaskTemplateUpsertDTO(kept, "Desk only", 1, "a").ToUpdate(TestHost.Unit)))).IsSuccess);
+        var templates = await host.Run<ITaskTemplateService, List<TaskTemplateDTO>>(s => s.GetTemplatesOfCollectionAsync(id, 1).ToListAsync());
+        Assert.Equal(["Badge", "Desk only"], templates.Select(t => t.Subject).Order());
 
         var edited = await host.Run<ITaskTemplateService, Result<int>>(s => s.EditTaskTemplateCollectionAsync(id, new TaskTemplateCollectionUpdateDTO
         {

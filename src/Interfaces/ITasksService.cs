@@ -98,5 +98,25 @@ namespace DordeTro.Interfaces
         /// A signature download needs a token as well as the unit.
         /// </summary>
         Task<byte[]> DownloadTaskSignature(int signId, int unitId, string token);
+        Task<int> AddTaskAsync(TasksTask task);
+        Task<Result> DeleteTask(int taskId);
+        Task<Result> DeleteTaskAsync(int taskId);
+        Task<List<TaskDTO>> ListTasks(ApplicationInfoDTO appInfo, int unitId, string encodedTicketId, int? agentId, int langId);
+        Task<List<TaskDTO>> ListPaginationTasks(ApplicationInfoDTO appInfo, int unitId, TaskFilterDTO filters, int langId);
+        Task<List<TaskDTO>> GetKanbanOrderAsync(int unitId, string? encodedTicketId, int langId, int? agentId);
+        Task<Result> UpdateTaskProgress(int taskId, List<IFormFile> files, int unitId, int userId);
+        Task<bool> FinishAllActivities(int taskId);
+        Task<bool> SetTaskAsFinished(int taskId, int unitId, int? progressId);
+        Task<bool> UpdateTaskActivityCheck(UpdateFinishActivityDTO activity, int unitId);
+        Task<IEnumerable<TaskSolutionTypeDTO>> GetTaskSolutionTypesAsync(int languageId);
+        Task<List<TaskProgressDTO>> GetProgresssList(int unitId, int langId);
+        Task<List<TaskProgressDTO>> GetTaskProgressesAsync(int unitId, int langId);
+        Task<List<TaskPriorityDTO>> GetPriorityList(int unitId, int langId);
+        Task<Result<int>> CreateTask(CreateTaskDto request, int userId, int unitId);
+        Task<List<UserTaskCountsDTO>> GetUsersTasksCountsAsync(int userId, int unitId);
+        Task<List<UserTaskCountsDTO>> GetTaskCountsInvolvedAgentsByUserAsync(int userId, int unitId);
+        Task<List<NameWithCountDto>?> GetUnitYearTasksCountAsync(int unitId, DateTime startDate, DateTime endDate);
+        Task<List<NameWithCountDto>> GetNameWithCountGroupBy(DateTime startDate, DateTime endDate, int unitId, int top = 10);
+        Task<Result> removeTask(int taskId);
     }
 }

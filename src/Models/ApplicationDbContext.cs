@@ -68,18 +68,38 @@ public class ApplicationDbContext(DbContextOptions<ApplicationDbContext> options
 
         // Reference rows whose ids the services fix: progress 0 to 4 (3 is done), priority 1 as
         // the default, and the solution types that finishing stores files for.
-        modelBuilder.Entity<TasksTaskProgress>().HasData(
-            new TasksTaskProgress { Id = 0, UnitId = 1, Type = "Unknown", Name = "Unknown" },
-            new TasksTaskProgress { Id = 1, UnitId = 1, Type = "Open", Name = "Open" },
-            new TasksTaskProgress { Id = 2, UnitId = 1, Type = "InProgress", Name = "In progress" },
-            new TasksTaskProgress { Id = 3, UnitId = 1, Type = "Done", Name = "Done" },
-            new TasksTaskProgress { Id = 4, UnitId = 1, Type = "Pending", Name = "Pending" });
-        modelBuilder.Entity<TasksTaskPriority>().HasData(
+        TasksTaskProgress[] progresses =
+        [
+            new TasksTaskProgress { Id = 0, UnitId = 1, Type = "Unknown", Name = "Unknown", NameAr = "غير معروف" },
+            new TasksTaskProgress { Id = 1, UnitId = 1, Type = "Open", Name = "Open", NameAr = "مفتوحة" },
+            new TasksTaskProgress { Id = 2, UnitId = 1, Type = "InProgress", Name = "In progress", NameAr = "قيد التنفيذ" },
+            new TasksTaskProgress { Id = 3, UnitId = 1, Type = "Done", Name = "Done", NameAr = "منجزة" },
+            new TasksTaskProgress { Id = 4, UnitId = 1, Type = "Pending", Name = "Pending", NameAr = "معلقة" },
+        ];
+        TasksTaskPriority[] priorities =
+        [
             new TasksTaskPriority { Id = 1, UnitId = 1, Type = "Low", Name = "Low" },
             new TasksTaskPriority { Id = 2, UnitId = 1, Type = "Normal", Name = "Normal" },
-            new TasksTaskPriority { Id = 3, UnitId = 1, Type = "High", Name = "High" });
-        modelBuilder.Entity<TasksTaskSolutionType>().HasData(
+            new TasksTaskPriority { Id = 3, UnitId = 1, Type = "High", Name = "High" },
+        ];
+        TasksTaskSolutionType[] solutionTypes =
+        [
             new TasksTaskSolutionType { Id = (int)ETasksSolutionType.File, Name = nameof(ETasksSolutionType.File) },
-            new TasksTaskSolutionType { Id = (int)ETasksSolutionType.TaskAttachment, Name = nameof(ETasksSolutionType.TaskAttachment) });
+            new TasksTaskSolutionType { Id = (int)ETasksSolutionType.TaskAttachment, Name = nameof(ETasksSolutionType.TaskAttachment) },
+        ];
+        modelBuilder.Entity<TasksTaskProgress>().HasData(progresses);
+        modelBuilder.Entity<TasksTaskPriority>().HasData(priorities);
+        modelBuilder.Entity<TasksTaskSolutionType>().HasData(solutionTypes);
+
+        // Their names in language 1, the language GetLanguageId falls back to, and every priority
+        // offered to unit 1.
+        modelBuilder.Entity<TasksTaskProgressTranslation>().HasData(progresses.Select(p =>
+            new TasksTaskProgressTranslation { Id = p.Id + 1, ProgressTypeId = p.Id, LanguageId = 1, Name = p.Name }));
+        modelBuilder.Entity<TasksTaskPriorityTranslation>().HasData(priorities.Select(p =>
+            new TasksTaskPriorityTranslation { Id = p.Id, PriorityTypeId = p.Id, LanguageId = 1, Name = p.Name }));
+        modelBuilder.Entity<TasksTaskSolutionTypeTr>().HasData(solutionTypes.Select(t =>
+            new TasksTaskSolutionTypeTr { Id = t.Id, TaskSolutionTypeId = t.Id, LanguageId = 1, Name = t.Name }));
+        modelBuilder.Entity<TasksTaskPriorityUnitRestriction>().HasData(priorities.Select(p =>
+            new TasksTaskPriorityUnitRestriction { Id = p.Id, PriorityId = p.Id, UnitId = 1, IsActive = true }));
     }
 }

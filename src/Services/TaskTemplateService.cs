@@ -36,9 +36,10 @@ public class TaskTemplateService(IApplicationDbContext dbContext) : ITaskTemplat
             return TaskTemplateErrors.NotFound(entity.Id);
         }
 
-        // Update attaches the whole entity as modified, so every column is written from the passed
-        // object, including ones the caller left at default.
+        // Update attaches the whole entity as modified, so every column but the template's
+        // collection, which stays as stored, is written from the passed object.
         db.TasksTaskTemplates.Update(entity);
+        db.Instance.Entry(entity).Property(x => x.TaskTemplateCollectionId).IsModified = false;
         await db.Instance.SaveChangesAsync();
 
         return Result.Success(entity.Id);

@@ -105,10 +105,10 @@ namespace DordeTro.Services
                 }
 
                 // New card goes at the end of its board column: a column holding cards 0, 1 and 2
-                // counts 3, so this task gets OrderNumber 3. The count includes every task in that
-                // ProgressId, across all units.
+                // counts 3, so this task gets OrderNumber 3. The count takes only the unit's cards
+                // in that ProgressId.
                 var newOrderIndex = await _taskDB.TasksTaskKanbanOrders
-                    .Where(ko => ko.ProgressId == newTask.ProgressId)
+                    .Where(ko => ko.ProgressId == newTask.ProgressId && _taskDB.TasksTasks.Any(t => t.Id == ko.TaskId && t.UnitId == unitId))
                     .CountAsync();
 
                 var newKanbanOrder = new TasksTaskKanbanOrder()
@@ -143,10 +143,10 @@ namespace DordeTro.Services
         }
 
         /// <summary>
-        /// Keeps OrderNumbers within each progress column dense from 0. It only changes tracked
-        /// entities and does not save, so the caller's SaveChangesAsync commits it. It must run
-        /// while existingTask.ProgressId still holds the old value, or the comparison below sees no
-        /// change.
+        /// Keeps OrderNumbers within each unit's progress column dense from 0. It only changes
+        /// tracked entities and does not save, so the caller's SaveChangesAsync commits it. It must
+        /// run while existingTask.ProgressId still holds the old value, or the comparison below
+        /// sees no change.
         /// </summary>
         public async Task UpdateKanbanAfterProgressChanged(TasksTask existingTask, int newProgressId)
         {
@@ -161,7 +161,8 @@ namespace DordeTro.Services
                 {
                     // take all tasks of old Progress
                     var oldPgorgressGroup = await _taskDB.TasksTaskKanbanOrders
-                        .Where(ko => ko.ProgressId == existingKanbanOrder.ProgressId && ko.OrderNumber > existingKanbanOrder.OrderNumber)
+                        .Where(ko => ko.ProgressId == existingKanbanOrder.ProgressId && ko.OrderNumber > existingKanbanOrder.OrderNumber
+                            && _taskDB.TasksTasks.Any(t => t.Id == ko.TaskId && t.UnitId == existingTask.UnitId))
                         .ToListAsync();
 
                     // Update OrderNumber -1 
@@ -174,7 +175,7 @@ namespace DordeTro.Services
                     // which are not yet saved, do not affect it. The moving card is not yet in the
                     // new column, so the count equals the next free position.
                     var newOrderIndex = await _taskDB.TasksTaskKanbanOrders
-                        .Where(ko => ko.ProgressId == newProgressId)
+                        .Where(ko => ko.ProgressId == newProgressId && _taskDB.TasksTasks.Any(t => t.Id == ko.TaskId && t.UnitId == existingTask.UnitId))
                         .CountAsync();
 
                     // move the task to the end of the new progress

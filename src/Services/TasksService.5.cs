@@ -33,6 +33,7 @@ namespace DordeTro.Services
                 .Include(task => task.TasksTaskAgents)
                     .ThenInclude(taskAgent => taskAgent.TasksTaskAgentInitials)
                 .Include(task => task.TasksTaskWatchers)
+                .Include(task => task.TasksTaskSolutionValue)
                 // The activities and the attachements have silent paginations, 3 activities and 5 attachments maximum
                 .Include(task => task.TasksTaskActivities.OrderBy(taskActivity => taskActivity.Id).OrderByDescending(taskActivity => taskActivity.Id).Take(3))
                 .Include(task => task.TasksTaskKanbanOrders.Where(kanban => kanban.TasksTaskKanbanType.UserId == agentId))
@@ -85,7 +86,7 @@ namespace DordeTro.Services
                 {
                     on = taskActivity.StarterList ? _taskDB.TasksTaskAgentInitials.FirstOrDefault(tai => tai.Id == taskActivity.StarterId)!.AssistanUserId : taskActivity.StarterId,
                     at = taskActivity.At,
-                    ct = taskActivity.TextContent,
+                    ct = taskActivity.Description,
                     cm = taskActivity.ModifiedContent ?? false,
                     delable = taskActivity.Deleable ?? true,
                     edable = taskActivity.Editable ?? true,
@@ -110,7 +111,7 @@ namespace DordeTro.Services
                     StringValue = t.TasksTaskSolutionValue.StringValue,
                     NumberValue = t.TasksTaskSolutionValue.NumberValue,
                     SignatureId  =t.TasksTaskSolutionValue.FileId,
-                    Attachments = t.TasksTaskAttachments.Where(att=>att.TaskSolutionId==t.TasksTaskSolutionValue.Id).Select(taskAttachment => new AttachmentDTO
+                    Attachments = t.TasksTaskAttachments.Where(att => att.IsSolution == true).Select(taskAttachment => new AttachmentDTO
                     {
                         Id = taskAttachment.Id,
                         Filename = taskAttachment.Filename,
@@ -150,6 +151,7 @@ namespace DordeTro.Services
                 .Include(task => task.TasksTaskAgents)
                     .ThenInclude(taskAgent => taskAgent.TasksTaskAgentInitials)
                 .Include(task => task.TasksTaskWatchers)
+                .Include(task => task.TasksTaskSolutionValue)
                 // The activities and the attachements have silent paginations, 3 activities and 5 attachments maximum
                 .Include(task => task.TasksTaskActivities.OrderBy(taskActivity => taskActivity.Id).OrderByDescending(taskActivity => taskActivity.Id).Take(3))
                 .Include(task => task.TasksTaskKanbanOrders.Where(kanban => (filters.agentIds ?? new int?[0]).Contains(kanban.TasksTaskKanbanType.UserId)))
@@ -205,7 +207,7 @@ namespace DordeTro.Services
                 {
                     on = taskActivity.StarterList ? _taskDB.TasksTaskAgentInitials.FirstOrDefault(tai => tai.Id == taskActivity.StarterId)!.AssistanUserId : taskActivity.StarterId,
                     at = taskActivity.At,
-                    ct = taskActivity.TextContent,
+                    ct = taskActivity.Description,
                     cm = taskActivity.ModifiedContent ?? false,
                     delable = taskActivity.Deleable ?? true,
                     edable = taskActivity.Editable ?? true,
@@ -230,7 +232,7 @@ namespace DordeTro.Services
                     StringValue = t.TasksTaskSolutionValue.StringValue,
                     NumberValue = t.TasksTaskSolutionValue.NumberValue,
                     SignatureId = t.TasksTaskSolutionValue.FileId,
-                    Attachments = t.TasksTaskAttachments.Where(att => att.TaskSolutionId == t.TasksTaskSolutionValue.Id).Select(taskAttachment => new AttachmentDTO
+                    Attachments = t.TasksTaskAttachments.Where(att => att.IsSolution == true).Select(taskAttachment => new AttachmentDTO
                     {
                         Id = taskAttachment.Id,
                         Filename = taskAttachment.Filename,

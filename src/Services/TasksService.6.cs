@@ -90,6 +90,7 @@ public partial class TasksService : ITasksService
         EstimatedDuration = t.EstimatedDuration ?? 0,
         StartedDate = t.StartedDate,
         PlanId = t.PlanId,
+        KanbanOrder = t.TasksTaskKanbanOrders.Any() ? t.TasksTaskKanbanOrders.FirstOrDefault(kan => kan.TaskId == t.Id)!.OrderNumber : 0,
         Progress = t.Progress == null || !t.Progress.TasksTaskProgressTranslations.Any()
             ? null
             : new TaskProgressDTO
@@ -148,7 +149,7 @@ public partial class TasksService : ITasksService
                 .ToList()
             : new List<TaskActivityDTO>(),
         Attachments = t.TasksTaskAttachments
-            .Where(att => att.TaskSolutionId == null)
+            .Where(att => att.IsSolution != true)
             .Select(att => new AttachmentDTO
             {
                 Id = att.Id,
@@ -166,7 +167,7 @@ public partial class TasksService : ITasksService
             NumberValue =  t.TasksTaskSolutionValue.NumberValue,
             SignatureId = t.TasksTaskSolutionValue.FileId,
             Attachments =  t.TasksTaskAttachments
-                .Where(att => att.TaskSolutionId != null)
+                .Where(att => att.IsSolution == true)
                 .Select(att => new AttachmentDTO
                 {
                     Id = att.Id,

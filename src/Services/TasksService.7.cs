@@ -54,12 +54,13 @@ namespace DordeTro.Services
                 var existingKanbanOrder = await _taskDB.TasksTaskKanbanOrders.FirstOrDefaultAsync(ko => ko.TaskId == taskId);
                 if (existingKanbanOrder != null)
                 {
-                    // Only rows in the same progress column with a higher order number shift down
-                    // by one, closing the gap. For example, deleting order 3 of 5 turns 4 and 5
-                    // into 3 and 4.
+                    // Only the unit's rows in the same progress column with a higher order number
+                    // shift down by one, closing the gap. For example, deleting order 3 of 5 turns
+                    // 4 and 5 into 3 and 4.
                     var subsequentOrders = await _taskDB.TasksTaskKanbanOrders
                         .Where(ko => ko.ProgressId == existingKanbanOrder.ProgressId &&
-                                     ko.OrderNumber > existingKanbanOrder.OrderNumber)
+                                     ko.OrderNumber > existingKanbanOrder.OrderNumber &&
+                                     _taskDB.TasksTasks.Any(t => t.Id == ko.TaskId && t.UnitId == unitId))
                         .ToListAsync();
         
                     foreach (var order in subsequentOrders)

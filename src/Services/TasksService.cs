@@ -33,9 +33,8 @@ namespace DordeTro.Services
             _configuration = configuration;
         }
         /// <summary>
-        /// Returns the unfinished tasks of the unit on which agentId is an agent. When agentId is
-        /// null, the comparison with AgentId matches no agent row in SQL, so the list comes back
-        /// empty.
+        /// Returns the unit's unfinished tasks on which agentId is an agent and of the ticket
+        /// encodedTicketId; a null filter leaves that condition out.
         /// </summary>
         public async Task<List<TaskDTO>> GetTasksDataSource(int unitId, int langId, string? encodedTicketId = null, int? agentId = null)
         {
@@ -51,7 +50,7 @@ namespace DordeTro.Services
                 .ThenInclude(t => t.TasksTaskPriorityTranslations)
                 .Include(a => a.TasksTaskAttachments)
                 .Include(s => s.TasksTaskSolutionValue)
-                .Where(t => t.TasksTaskAgents.Any(a => a.AgentId == agentId && t.UnitId == unitId) && t.IsFinished == false && (t.TasksTaskAgents.Any(a => a.IsSelf == true)))
+                .Where(t => t.UnitId == unitId && t.IsFinished == false && (encodedTicketId == null || t.EncodedTicketId == encodedTicketId) && (agentId == null || t.TasksTaskAgents.Any(a => a.AgentId == agentId)))
                 .Select(t => new TaskDTO
                 {
                     Type = "agent",
@@ -104,7 +103,7 @@ namespace DordeTro.Services
                                             UploadedDate = att.UploadedDate
                                         }).ToList()
                     },
-                    Attachments = t.TasksTaskAttachments.Where(ta => ta.IsSolution == false)
+                    Attachments = t.TasksTaskAttachments.Where(ta => ta.IsSolution != true)
                                         .Select(att => new AttachmentDTO
                                         {
                                             Id = att.Id,
@@ -137,17 +136,18 @@ namespace DordeTro.Services
                    (filters.priorityIds == null || filters.priorityIds.Length == 0 || filters.priorityIds.Contains(t.PriorityId)) &&
                    (filters.typeIds == null || filters.typeIds.Length == 0 || filters.typeIds.Contains(t.TypeTypeId)) &&
                    (!filters.isUrgent || t.DueDate < DateTime.UtcNow) &&
+                   (filters.fromDueDate == null || t.DueDate >= filters.fromDueDate) &&
+                   (filters.toDueDate == null || t.DueDate <= filters.toDueDate) &&
                    (string.IsNullOrEmpty(filters.subject) ||
                        t.Id.ToString().Contains(filters.subject) ||
                        t.Subject.Contains(filters.subject) ||
                        t.Description.Contains(filters.subject))
             );
 
-            // Added only when an agent is given, and unlike GetTasksDataSource this matches the
-            // responsible agent rather than any agent on the task.
+            // Added only when an agent is given; any of the task's agents matches.
             if (filters.agentIds?.Length > 0)
             {
-                mainQuery = mainQuery.Where(t => t.TasksTaskAgents.Any(a => filters.agentIds.Contains(a.AgentId) && a.IsResponsible == true));
+                mainQuery = mainQuery.Where(t => t.TasksTaskAgents.Any(a => filters.agentIds.Contains(a.AgentId)));
             }
 
             // The Include calls feed a Select projection, so the projection alone decides which
@@ -215,7 +215,7 @@ namespace DordeTro.Services
                                             UploadedDate = att.UploadedDate
                                         }).ToList()
                     },
-                    Attachments = t.TasksTaskAttachments.Where(ta => ta.IsSolution == false)
+                    Attachments = t.TasksTaskAttachments.Where(ta => ta.IsSolution != true)
                                         .Select(att => new AttachmentDTO
                                         {
                                             Id = att.Id,
@@ -239,9 +239,6 @@ namespace DordeTro.Services
                 // order is returned as it stands.
                 if (filters.orderAsc == false)
                 {
-                    // Throws NullReferenceException if any task lacks the Priority or Progress
-                    // chosen as key, because the key selector dereferences it with the
-                    // null-forgiving operator.
                     results = results.OrderByDescending(GetOrderByFunc(filters)).ToList();
                 }
                 else
@@ -258,13 +255,14 @@ namespace DordeTro.Services
         /// <summary>
         /// Picks the sort key for orderByColumn. Any name other than PriorityId or ProgressId,
         /// including one with wrong case, sorts by DueDate. The keys are boxed to object so all
-        /// three fit one delegate type and compare through their own IComparable.
+        /// three fit one delegate type and compare through their own IComparable; a task without
+        /// the Priority or Progress chosen as key sorts as null, before the others.
         /// </summary>
-        private static Func<TaskDTO, object> GetOrderByFunc(TaskFilterDTO filters) =>
+        private static Func<TaskDTO, object?> GetOrderByFunc(TaskFilterDTO filters) =>
             filters.orderByColumn switch
             {
-                "PriorityId" => ((TaskDTO a) => (object)a.Priority!.Id),
-                "ProgressId" => ((TaskDTO a) => (object)a.Progress!.Id),
+                "PriorityId" => ((TaskDTO a) => (object?)a.Priority?.Id),
+                "ProgressId" => ((TaskDTO a) => (object?)a.Progress?.Id),
                 _ => ((TaskDTO a) => (object)a.DueDate),
             };
 

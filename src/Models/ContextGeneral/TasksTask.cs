@@ -54,8 +54,6 @@ public class TasksTaskAgent
     public int UnitId { get; set; }
     public int TaskId { get; set; }
     public int? AgentId { get; set; }
-    public bool? IsSelf { get; set; }
-    public bool? IsResponsible { get; set; }
 
     public UsersView? Agent { get; set; }
     public ICollection<TasksTaskAgentInitial> TasksTaskAgentInitials { get; set; } = new List<TasksTaskAgentInitial>();
@@ -102,7 +100,6 @@ public class TasksTaskActivity
     public bool StarterList { get; set; }
     public int? StarterId { get; set; }
     public DateTime? At { get; set; }
-    public string? TextContent { get; set; }
     public bool? ModifiedContent { get; set; }
     public bool? Deleable { get; set; }
     public bool? Editable { get; set; }
