@@ -90,7 +90,7 @@ public partial class TasksService : ITasksService
         EstimatedDuration = t.EstimatedDuration ?? 0,
         StartedDate = t.StartedDate,
         PlanId = t.PlanId,
-        KanbanOrder = t.TasksTaskKanbanOrders.Any() ? t.TasksTaskKanbanOrders.FirstOrDefault(kan => kan.TaskId == t.Id)!.OrderNumber : 0,
+        KanbanOrder = t.TasksTaskKanbanOrders.FirstOrDefault()?.OrderNumber ?? 0,
         Progress = t.Progress == null || !t.Progress.TasksTaskProgressTranslations.Any()
             ? null
             : new TaskProgressDTO
