@@ -44,22 +44,27 @@ public class CalendarTests
         Assert.Equal((7, TestHost.Unit, "My Calendar"), (info!.UserId, info.UnitId, info.CalendarName));
 
         var start = new DateTime(2026, 3, 2, 9, 0, 0);
-        async Task<int> Add(string subject, int agent, DateTime? started, DateTime? due, int? minutes) =>
+        async Task<int> Add(string subject, int agent, DateTime? started, DateTime? due, int? minutes, int unit = TestHost.Unit) =>
             await host.Run<ITasksService, int>(s => s.AddTask(new TaskAddDTO
             {
                 Subject = subject, TaskSolutionTypeId = 1, Agents = [new TaskAgentDTO { Id = agent }],
                 StartedDate = started, DueDate = due, EstimatedDuration = minutes,
-            }, 8, [], TestHost.Unit, null));
+            }, 8, [], unit, null));
         var timed = await Add("Timed", 7, start, start.AddDays(1), 90);
         var due = await Add("Due", 7, null, start, null);
         await Add("Undated", 7, null, null, 30);
         await Add("Someone else's", 8, start, null, 30);
+        await Add("Other unit", 7, start, null, 30, TestHost.Unit + 1);
 
         var events = (await host.Run<ICalendarService, IEnumerable<CalendarEventDTO>?>(s => s.GetEventsForUserAsync(info)))!.OrderBy(e => e.Title).ToList();
         Assert.Equal(
             [($"task-{due}", "Due", start, start.AddHours(1)), ($"task-{timed}", "Timed", start, start.AddMinutes(90))],
             events.Select(e => (e.Id, e.Title, e.StartUtc, e.EndUtc)));
         Assert.Equal(DateTimeKind.Utc, events[0].StartUtc.Kind);
+
+        var expired = await host.Run<ICalendarService, CalendarSubscriptionDTO?>(s => s.GenerateToken(8, TestHost.Unit));
+        Assert.True(await host.Run<ICalendarService, bool>(s => s.UpdateCalendarSubscription(new CalendarSubscriptionUpdateDTO { ExpiresAt = DateTime.UtcNow.AddDays(-1), IsActive = true }, 8, TestHost.Unit)));
+        Assert.Null(await host.Run<ICalendarService, CalendarInfoDTO?>(s => s.GetCalendarInfoByTokenAsync(expired!.Token)));
 
         Assert.True(await host.Run<ICalendarService, bool>(s => s.SetActive(sub!.Id, false)));
         Assert.Null(await host.Run<ICalendarService, CalendarInfoDTO?>(s => s.GetCalendarInfoByTokenAsync(sub!.Token)));

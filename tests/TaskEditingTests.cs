@@ -95,7 +95,8 @@ public class TaskEditingTests
         Assert.Equal(("Read", 8, "user8"), (found.Value!.Subject, found.Value.AgentId, found.Value.AgentName));
         Assert.True((await Run(host, s => s.GetByIdAsync(id + 50))).IsFailure);
         Assert.Null(await Run(host, s => s.GetTaskById(id, 2, Lang)));
-        Assert.Null((await Run(host, s => s.GetTaskById(id, Unit, 5))).Progress);
+        var untranslated = await Run(host, s => s.GetTaskById(id, Unit, 5));
+        Assert.Equal(("InProgress", "High"), (untranslated.Progress!.Name, untranslated.Priority!.Name));
     }
 
     [Fact]
@@ -136,6 +137,7 @@ public class TaskEditingTests
         Assert.Equal([7, 8], listed.Single(t => t.Id == alpha).Agents!.Select(a => a.Id));
         Assert.Equal(["check"], listed.Single(t => t.Id == alpha).Activities!.Select(a => a.ct));
         Assert.Equal(["proof.txt"], listed.Single(t => t.Id == gamma).Solution!.Attachments!.Select(a => a.Filename));
+        Assert.Equal(("Open", "Normal"), (await Run(host, s => s.ListTasks(new ApplicationInfoDTO(), Unit, "TCK-1", null, 5))).Select(t => (t.Progress!.Name, t.Priority!.Name)).Single());
         var page = await Run(host, s => s.ListPaginationTasks(new ApplicationInfoDTO(), Unit, new TaskFilterDTO { ticketId = "TCK-1", page = 1, limit = 1 }, Lang));
         Assert.Equal([alpha], page.Select(t => t.Id));
 
@@ -143,6 +145,11 @@ public class TaskEditingTests
         var mine = await Run(host, s => s.GetTasksForUserQueryable(8, Unit, true, null).ToListAsync());
         Assert.Equal([alpha, beta], mine.Select(t => t.Id).Order());
         Assert.Empty(await Run(host, s => s.GetTasksForUserQueryable(8, Unit, false, 9).ToListAsync()));
+
+        var many = await Add(host, "Many", [9], files: [.. Enumerable.Range(1, 6).Select(i => File($"f{i}.txt"))], ticket: "TCK-2");
+        await host.Db(async db => (await db.TasksTaskAttachments.Where(a => a.TaskId == many).OrderBy(a => a.Id).FirstAsync()).Deleted = true);
+        var live = (await Run(host, s => s.ListTasks(new ApplicationInfoDTO(), Unit, "TCK-2", null, Lang))).Single().Attachments!;
+        Assert.Equal(["f2.txt", "f3.txt", "f4.txt", "f5.txt", "f6.txt"], live.Select(a => a.Filename).Order());
     }
 
     [Fact]

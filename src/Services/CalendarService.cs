@@ -111,9 +111,9 @@ public class CalendarService : ICalendarService
     
     public async Task<CalendarInfoDTO?> GetCalendarInfoByTokenAsync(string token)
     {
-        // Only active rows match, so a switched-off subscription's token returns null.
+        // Only active, unexpired rows match, so a switched-off or expired token returns null.
         var calendarSub = await _taskDB.TasksCalendarSubscriptions
-            .FirstOrDefaultAsync(cs => cs.Token == token && cs.IsActive);
+            .FirstOrDefaultAsync(cs => cs.Token == token && cs.IsActive && cs.ExpiresAt > DateTime.UtcNow);
 
         if (calendarSub == null) return null;
 
@@ -158,13 +158,12 @@ public class CalendarService : ICalendarService
 
     public async Task<IEnumerable<CalendarEventDTO>?> GetEventsForUserAsync(CalendarInfoDTO calendarInfo)
     {
-        // Filters only by the agent's user id, not by UnitId, so tasks from every unit the user is
-        // assigned in are listed.
+        // Only the subscription's unit's tasks on which the user is an agent are listed.
         var tasks = await _taskDB.TasksTasks
             .Include(t => t.Priority)
             .Include(t => t.TasksTaskActivities)
             .Include(ta => ta.TasksTaskAgents)
-            .Where(t => t.TasksTaskAgents.Any(a => a.AgentId == calendarInfo.UserId))
+            .Where(t => t.UnitId == calendarInfo.UnitId && t.TasksTaskAgents.Any(a => a.AgentId == calendarInfo.UserId))
             .ToListAsync();
 
         var events = new List<CalendarEventDTO>();

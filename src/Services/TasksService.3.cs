@@ -231,7 +231,7 @@ namespace DordeTro.Services
         public async Task<Result<int>> GetCurrentUserTasksCount(int userId, int unitId)
         {
             // mapping the DB entity which has the complex structure of TasksTask to TicketTaskDTO so the users object is accessible
-            var tasksCount = await TasksMapper.MapToTicketTaskDTO(_taskDB.TasksTasks.Where(x => x.UserTasks.Select(x => x.PersonId).Contains(userId)))
+            var tasksCount = await TasksMapper.MapToTicketTaskDTO(_taskDB.TasksTasks.Where(x => x.UnitId == unitId && x.UserTasks.Select(x => x.PersonId).Contains(userId)))
                                                     .CountAsync();
 
             return Result<int>.Success(tasksCount);

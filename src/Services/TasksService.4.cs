@@ -254,9 +254,9 @@ namespace DordeTro.Services
                             this._configuration["ASSETMANAGEMENT_URL"] : _appSettings!.PELVAVIOAssetManagementApiUrl;
 
                 string authUrl = assetUrl.Substring(0, assetUrl.IndexOf("asset"));
-                var _httpClient = new HttpClient();
+                using var _httpClient = new HttpClient();
                 _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var response = await _httpClient.GetAsync($"{authUrl}dms_api/api/DocumentManagement/previewFile/{signId}");
+                using var response = await _httpClient.GetAsync($"{authUrl}dms_api/api/DocumentManagement/previewFile/{signId}");
                 response.EnsureSuccessStatusCode();
                 var fileBytes = await response.Content.ReadAsByteArrayAsync();
                 return fileBytes != null ? fileBytes : new byte[0];

@@ -37,21 +37,20 @@ namespace DordeTro.Services
                 // The activities and the attachements have silent paginations, 3 activities and 5 attachments maximum
                 .Include(task => task.TasksTaskActivities.OrderBy(taskActivity => taskActivity.Id).OrderByDescending(taskActivity => taskActivity.Id).Take(3))
                 .Include(task => task.TasksTaskKanbanOrders.Where(kanban => kanban.TasksTaskKanbanType.UserId == agentId))
-                .Include(task => task.TasksTaskAttachments.OrderBy(taskAttachment => taskAttachment.Id).Take(5))
+                .Include(task => task.TasksTaskAttachments.Where(taskAttachment => taskAttachment.Deleted == false).OrderBy(taskAttachment => taskAttachment.Id).Take(5))
                 .AsSplitQuery()
                 .ToList();
 
             // We need also to create a dictionary containing the agents
             Dictionary<int, TaskAgentDTO> agentsDictionary = await GetAgentsDictionary(appInfo, tasks, unitId, langId);
-            // A type, progress or priority is returned only when a translation exists for langId;
-            // otherwise it is null. The translated name is then fetched by a separate query for
-            // each task, and the untranslated value is kept if that query finds no name.
+            // The name of a type, progress or priority is its langId translation, fetched by a
+            // separate query for each task, or the untranslated value when there is none.
             return tasks.Select(t => new TaskDTO()
             {
                 Id = t.Id,
                 TaskSolutionTypeId = t.TaskSolutionTypeId,
 
-                TaskSolutionType = t.TaskSolutionType != null && t.TaskSolutionType.TasksTaskSolutionTypeTrs.Any(pt=>pt.LanguageId==langId) ? new TaskSolutionTypeDTO { Id = t.TaskSolutionType.Id,
+                TaskSolutionType = t.TaskSolutionType != null ? new TaskSolutionTypeDTO { Id = t.TaskSolutionType.Id,
                     Name = _taskDB.TasksTaskSolutionTypeTrs.Where(tr=>tr.TaskSolutionTypeId==t.TaskSolutionType!.Id && tr.LanguageId == langId).Select(tr=>tr.Name).FirstOrDefault() ?? t.TaskSolutionType.Name,
                 } : null,
 
@@ -68,11 +67,11 @@ namespace DordeTro.Services
                 StartedDate = t.StartedDate,
                 PlanId= t.PlanId,
 
-                Progress = t.Progress != null && t.Progress.TasksTaskProgressTranslations.Any(pt => pt.LanguageId == langId) ? new TaskProgressDTO { Id = t.Progress.Id,
+                Progress = t.Progress != null ? new TaskProgressDTO { Id = t.Progress.Id,
                     Name = _taskDB.TasksTaskProgressTranslations.Where(tr=>tr.ProgressTypeId==t.Progress.Id && tr.LanguageId == langId).Select(tr=>tr.Name).FirstOrDefault() ?? t.Progress.Type
                 } : null,
 
-                Priority = t.Priority != null && t.Priority.TasksTaskPriorityTranslations.Any(pt => pt.LanguageId == langId) ? new TaskPriorityDTO {Id  = t.Priority.Id,
+                Priority = t.Priority != null ? new TaskPriorityDTO {Id  = t.Priority.Id,
                 Name = _taskDB.TasksTaskPriorityTranslations.Where(tr=>tr.PriorityTypeId==t.Priority.Id && tr.LanguageId == langId).Select(tr=>tr.Name).FirstOrDefault() ?? t.Priority.Type,
                 Color=t.Priority.Color
                 } : null,
@@ -155,24 +154,25 @@ namespace DordeTro.Services
                 // The activities and the attachements have silent paginations, 3 activities and 5 attachments maximum
                 .Include(task => task.TasksTaskActivities.OrderBy(taskActivity => taskActivity.Id).OrderByDescending(taskActivity => taskActivity.Id).Take(3))
                 .Include(task => task.TasksTaskKanbanOrders.Where(kanban => (filters.agentIds ?? new int?[0]).Contains(kanban.TasksTaskKanbanType.UserId)))
-                .Include(task => task.TasksTaskAttachments.OrderBy(taskAttachment => taskAttachment.Id).Take(5))
+                .Include(task => task.TasksTaskAttachments.Where(taskAttachment => taskAttachment.Deleted == false).OrderBy(taskAttachment => taskAttachment.Id).Take(5))
                 .AsSplitQuery()
+                .OrderBy(task => task.Id)
                 .Skip(((filters.page ?? 1) - 1) * (filters.limit ?? 10))
                 .Take(filters.limit ?? 10)
                 .ToList();
 
             // We need also to create a dictionary containing the agents
             Dictionary<int, TaskAgentDTO> agentsDictionary = await GetAgentsDictionary(appInfo, tasks, unitId, langId);
-            // Same mapping as ListTasks. Untranslated type, progress and priority become null, and
-            // each translated name costs one query per task. Agents and watchers missing from the
-            // dictionary are omitted, and KanbanOrder defaults to 0 when filters.agentIds have no
-            // order for the task.
+            // Same mapping as ListTasks. Untranslated type, progress and priority keep their own
+            // names, and each translated name costs one query per task. Agents and watchers missing
+            // from the dictionary are omitted, and KanbanOrder defaults to 0 when filters.agentIds
+            // have no order for the task.
             return tasks.Select(t => new TaskDTO()
             {
                 Id = t.Id,
                 TaskSolutionTypeId = t.TaskSolutionTypeId,
 
-                TaskSolutionType = t.TaskSolutionType != null && t.TaskSolutionType.TasksTaskSolutionTypeTrs.Any(pt => pt.LanguageId == langId) ? new TaskSolutionTypeDTO { Id = t.TaskSolutionType.Id,
+                TaskSolutionType = t.TaskSolutionType != null ? new TaskSolutionTypeDTO { Id = t.TaskSolutionType.Id,
                     Name = _taskDB.TasksTaskSolutionTypeTrs.Where(tr=>tr.TaskSolutionTypeId==t.TaskSolutionType!.Id && tr.LanguageId == langId).Select(tr=>tr.Name).FirstOrDefault() ?? t.TaskSolutionType.Name,
                 } : null,
 
@@ -189,11 +189,11 @@ namespace DordeTro.Services
                 StartedDate = t.StartedDate,
                 PlanId = t.PlanId,
 
-                Progress = t.Progress != null && t.Progress.TasksTaskProgressTranslations.Any(pt => pt.LanguageId == langId) ? new TaskProgressDTO { Id = t.Progress.Id,
+                Progress = t.Progress != null ? new TaskProgressDTO { Id = t.Progress.Id,
                     Name = _taskDB.TasksTaskProgressTranslations.Where(tr=>tr.ProgressTypeId==t.Progress.Id && tr.LanguageId == langId).Select(tr=>tr.Name).FirstOrDefault() ?? t.Progress.Type
                 } : null,
 
-                Priority = t.Priority != null && t.Priority.TasksTaskPriorityTranslations.Any(pt=> pt.LanguageId == langId) ? new TaskPriorityDTO {Id  = t.Priority.Id,
+                Priority = t.Priority != null ? new TaskPriorityDTO {Id  = t.Priority.Id,
                 Name = _taskDB.TasksTaskPriorityTranslations.Where(tr=>tr.PriorityTypeId==t.Priority.Id && tr.LanguageId == langId).Select(tr=>tr.Name).FirstOrDefault() ?? t.Priority.Type,
                 Color=t.Priority.Color
                 } : null,

@@ -67,7 +67,7 @@ public partial class TasksService : ITasksService
     {
         Id = t.Id,
         TaskSolutionTypeId = t.TaskSolutionTypeId,
-        TaskSolutionType = t.TaskSolutionType == null || !t.TaskSolutionType.TasksTaskSolutionTypeTrs.Any()
+        TaskSolutionType = t.TaskSolutionType == null
             ? null
             : new TaskSolutionTypeDTO
             {
@@ -91,7 +91,7 @@ public partial class TasksService : ITasksService
         StartedDate = t.StartedDate,
         PlanId = t.PlanId,
         KanbanOrder = t.TasksTaskKanbanOrders.FirstOrDefault()?.OrderNumber ?? 0,
-        Progress = t.Progress == null || !t.Progress.TasksTaskProgressTranslations.Any()
+        Progress = t.Progress == null
             ? null
             : new TaskProgressDTO
             {
@@ -102,7 +102,7 @@ public partial class TasksService : ITasksService
                            .FirstOrDefault()
                        ?? t.Progress.Type
             },
-        Priority = t.Priority == null || !t.Priority.TasksTaskPriorityTranslations.Any()
+        Priority = t.Priority == null
             ? null
             : new TaskPriorityDTO
             {

@@ -77,9 +77,7 @@ namespace DordeTro.Services
                     }
                     catch (Exception ex)
                     {
-                        // Rolls back here as well as in the outer handler, which rolls back again
-                        // after this rethrow.
-                        await transaction.RollbackAsync();
+                        // The outer handler rolls back after this rethrow.
                         throw new Exception(ex.Message);
                     }
                 }

@@ -333,7 +333,7 @@ namespace DordeTro.Services
                 EstimatedDuration = task.EstimatedDuration ?? 0,
                 StartedDate = task.StartedDate,
                 PlanId = task.PlanId,
-                Progress = task.Progress == null || !task.Progress.TasksTaskProgressTranslations.Any(pt => pt.LanguageId == langId)
+                Progress = task.Progress == null
                         ? null
                         : new TaskProgressDTO
                         {
@@ -343,7 +343,7 @@ namespace DordeTro.Services
                                 .Select(tr => tr.Name)
                                 .FirstOrDefault() ?? task.Progress.Type
                         },
-                Priority = task.Priority == null || !task.Priority.TasksTaskPriorityTranslations.Any(pt => pt.LanguageId == langId)
+                Priority = task.Priority == null
                         ? null
                         : new TaskPriorityDTO
                         {
